@@ -1,0 +1,11 @@
+using Autodesk.Revit.DB;
+
+namespace RebarMorphedServer
+{
+    public struct XYZHelper
+    {
+        public XYZ PointTrf;
+        // true - head ; false - foot
+        public bool Side;
+    }
+}
