@@ -99,12 +99,12 @@ namespace RebarMorphedServer
         {
             try
             {
-                if (!File.Exists(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location) + @"\FreeFormDebugIni.txt"))
+                if (!File.Exists(Path.Combine(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location), "FreeFormDebugIni.txt")))
                 {
                     return !onlyIfIsFoundInFile;
                 }
                 // The file lives next to the calling assembly, not next to this class's assembly.
-                string[] strArray = File.ReadAllLines(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location) + @"\FreeFormDebugIni.txt");
+                string[] strArray = File.ReadAllLines(Path.Combine(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location), "FreeFormDebugIni.txt"));
                 for (int i = 0; i < strArray.Length; i++)
                 {
                     if (strArray[i].ToLower().Contains(str.ToLower()))
@@ -151,7 +151,7 @@ namespace RebarMorphedServer
             value = 0.0;
             try
             {
-                string str2 = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location) + @"\FreeFormDebugIni.txt";
+                string str2 = Path.Combine(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location), "FreeFormDebugIni.txt");
                 if (!File.Exists(str2))
                 {
                     return false;

@@ -11,7 +11,7 @@ namespace RebarMorphedServer
         StartDistribPath = 3,
         EndDistribPath = 4,
         SetOrientation = 5,
-        StartOfBar = 6,
-        EndOfBar = 7
+        BarStart = 6,
+        BarEnd = 7
     }
 }

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+
+namespace RebarMorphedServer
+{
+    internal static class DalbezaCurveUtils
+    {
+        /// <summary>
+        /// A curve through the points, or null when none can be made.
+        /// </summary>
+        public static Curve CreateSpline(List<XYZ> points)
+        {
+            try
+            {
+                return HermiteSpline.Create(points, false);
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        public static XYZ OffsetPoint(XYZ point, XYZ direction, double distance)
+        {
+            return point + direction.Normalize() * distance;
+        }
+
+        /// <summary>
+        /// Exactly numberOfPoints points, both ends included, evenly spaced by length along the
+        /// chain.
+        /// </summary>
+        public static List<XYZ> CustomTessellate(List<Curve> curves, int numberOfPoints)
+        {
+            double total = curves.Sum(curve => curve.ApproximateLength);
+            List<XYZ> points = new List<XYZ>();
+            for (int i = 0; i < numberOfPoints; i++)
+            {
+                points.Add(Evaluate(curves, (numberOfPoints == 1) ? 0.0 : (double)i / (numberOfPoints - 1)));
+            }
+            return points;
+        }
+
+        /// <summary>
+        /// The point at the fraction of the chain's length, clamped to the chain.
+        /// </summary>
+        public static XYZ Evaluate(IList<Curve> curves, double parameter)
+        {
+            XYZ tangent = null;
+            return Evaluate(curves, parameter, ref tangent);
+        }
+
+        /// <summary>
+        /// The point at the fraction of the chain's length, with the unit tangent there.
+        /// </summary>
+        public static XYZ Evaluate(IList<Curve> curves, double parameter, ref XYZ tangent)
+        {
+            if (double.IsNaN(parameter))
+            {
+                parameter = 0.5;
+            }
+            parameter = Math.Max(0.0, Math.Min(1.0, parameter));
+            double target = curves.Sum(curve => curve.ApproximateLength) * parameter;
+            double walked = 0.0;
+            for (int i = 0; i < curves.Count; i++)
+            {
+                double length = curves[i].ApproximateLength;
+                if (walked + length >= target || i == curves.Count - 1)
+                {
+                    double local = (length <= 0.0) ? 0.0 : Math.Max(0.0, Math.Min(1.0, (target - walked) / length));
+                    tangent = curves[i].ComputeDerivatives(local, true).BasisX.Normalize();
+                    return curves[i].Evaluate(local, true);
+                }
+                walked += length;
+            }
+            throw new ArgumentException("The chain is empty.");
+        }
+
+        public static IList<Curve> TrimToParam(IList<Curve> curves, double parameter, bool trimStart)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static List<XYZ> IntersectWithCurve(Plane plane, Curve curve, double tolerance)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static List<Curve> GetSmartCurves(DalbezaCurve curve, double bendingRadius)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

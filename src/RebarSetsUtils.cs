@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
+using RebarMorphedServer.ThreadUtils;
+
+namespace RebarMorphedServer
+{
+    /// <summary>
+    /// Builds a set of bars between a start bar and an end bar over the host faces.
+    /// </summary>
+    public class RebarSetsUtils
+    {
+        private readonly int barsNumber;
+        private readonly RebarCurvesData data;
+        private readonly RebarLayoutRule layoutRule;
+
+        public RebarSetsUtils(int barsNumber, RebarCurvesData data, List<IntersectionInfo> startCurves, List<IntersectionInfo> endCurves, RebarLayoutRule layoutRule, List<DalbezaFace> reinforcedFaces, double reinforcementOffset)
+        {
+            this.barsNumber = barsNumber;
+            this.data = data;
+            this.layoutRule = layoutRule;
+            StartRebarCurves = startCurves;
+            EndRebarCurves = endCurves;
+            ReinforcedFaces = reinforcedFaces;
+            ReinforcementOffset = reinforcementOffset;
+        }
+
+        public List<IntersectionInfo> StartRebarCurves { get; private set; }
+
+        public List<IntersectionInfo> EndRebarCurves { get; private set; }
+
+        public List<DalbezaFace> ReinforcedFaces { get; }
+
+        public double ReinforcementOffset { get; }
+
+        public void AllignStartEndRebars()
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool GenerateInterpolatingLines(ThreadedBehavior behavior)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool CreateBarGeometrySet(ThreadedBehavior behavior)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Curve GetCorespondingEdgeForIntersectionCurve(DalbezaFace face, Curve curve)
+        {
+            throw new NotImplementedException();
+        }
+
+        public XYZ GetDirectionTowardsTheFace(Curve edgeTrf, XYZ pointTrf, DalbezaFace face)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DalbezaCurve CreateIsoline(PointOnBar startPointOnBar, PointOnBar endPointOnBar, List<DalbezaFace> facesOrig, double offset, XYZ faceDirection, Curve originatingBarSegmentTrf)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void GenerateIsolineEnds(List<IntersectionInfo> startCurves, List<IntersectionInfo> endCurves, out List<PointOnBar> startRebarGeometryControlPoints, out List<PointOnBar> endRebarGeometryControlPoints, int isolineNb)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
