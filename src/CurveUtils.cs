@@ -18,9 +18,31 @@ namespace RebarMorphedServer
             return sameEnds && first.Evaluate(0.5, true).IsAlmostEqualTo(second.Evaluate(0.5, true));
         }
 
+        /// <summary>
+        /// Walks from the bar end (0 start, 1 end) into the bar and returns, normalised, the first
+        /// hook direction a face gives at the host offset, not parallel to the bar; null when none.
+        /// </summary>
         public static XYZ findHookAlongBar(IList<Curve> bar, IList<DalbezaFace> faces, int end, double hostOffset)
         {
-            throw new NotImplementedException();
+            const int samples = 20;
+            for (int k = 0; k < bar.Count; k++)
+            {
+                Curve curve = bar[(end == 0) ? k : bar.Count - 1 - k];
+                for (int j = 0; j <= samples; j++)
+                {
+                    double u = (end == 0) ? (double)j / samples : 1.0 - (double)j / samples;
+                    XYZ tangent = curve.ComputeDerivatives(u, true).BasisX.Normalize();
+                    foreach (DalbezaFace face in faces)
+                    {
+                        XYZ hook = LongitudinalHookGenerator.computeHookDirection(curve.Evaluate(u, true), face, tangent, out double distance);
+                        if (hook != null && !hook.IsZeroLength() && DoubleUtils.AreEqual(distance, Math.Abs(hostOffset), face.CoverDistance) && BarGeomUtil.vecsAreParallel(hook, tangent) == 0)
+                        {
+                            return hook.Normalize();
+                        }
+                    }
+                }
+            }
+            return null;
         }
     }
 }

@@ -73,12 +73,13 @@ namespace HostExample
                 OnlyWorkshopInstructionsChanged = scenario.WorkshopOnly
             };
             var curvesData = new RebarCurvesData(run.UpdateData);
-            run.Generated = run.Server.GenerateCurves(curvesData);
+            // Bars given by the scenario stand for the rebar's existing bars: no generation.
+            run.Generated = scenario.GivenBars.Count > 0 || run.Server.GenerateCurves(curvesData);
             if (!run.Generated)
             {
                 return run;
             }
-            run.GeneratedBars = Enumerable.Range(0, curvesData.GetNumberOfAddedBars()).Select(curvesData.GetAddedBarGeometry).ToList();
+            run.GeneratedBars = scenario.GivenBars.Count > 0 ? scenario.GivenBars.ToList() : Enumerable.Range(0, curvesData.GetNumberOfAddedBars()).Select(curvesData.GetAddedBarGeometry).ToList();
             run.DistributionPath = curvesData.GetDistributionPath();
             if (run.GeneratedBars.Count > 0)
             {

@@ -32,6 +32,7 @@ namespace HostExample
         public double Diameter { get; private set; } = 0.0417;
         public bool WorkshopOnly { get; private set; }
         public List<ScenarioTarget> Targets { get; } = new List<ScenarioTarget>();
+        public List<IList<Curve>> GivenBars { get; } = new List<IList<Curve>>();
 
         public static Scenario Load(string path) => Parse(File.ReadAllText(path));
 
@@ -72,6 +73,10 @@ namespace HostExample
                         break;
                     case "target":
                         scenario.Targets.Add(new ScenarioTarget { Tag = int.Parse(w[1]), ElementId = int.Parse(w[2]), Face = w[3], Offset = D(4), Cover = w.Length > 5 && w[5] == "cover" });
+                        break;
+                    case "bar":
+                        var points = Enumerable.Range(0, (w.Length - 1) / 3).Select(i => new XYZ(D(3 * i + 1), D(3 * i + 2), D(3 * i + 3))).ToList();
+                        scenario.GivenBars.Add(points.Skip(1).Select((p, i) => (Curve)Line.CreateBound(points[i], p)).ToList());
                         break;
                     case "workshop-only":
                         scenario.WorkshopOnly = true;
