@@ -17,8 +17,9 @@ namespace RebarMorphedServer
         /// <summary>
         /// Moves each bar's start to the start faces and its end to the end faces: an end beyond its
         /// target is trimmed back along the bar, any other end is extended along its end curve (a
-        /// line straight on, an arc along its circle, another curve by a tangent line). When several
-        /// faces can be reached, the one nearest the end wins. An empty group leaves that end alone.
+        /// line straight on, an arc along its circle, another curve by a tangent line), but only when
+        /// its direction is within the ExtendAngleTol setting of the face normal. When several faces
+        /// can be reached, the one nearest the end wins. An empty group leaves that end alone.
         /// Sets each bar's Status and returns true when every end that has faces was resolved.
         /// </summary>
         public static bool Execute(List<TrimExtendBarInfo> bars, ComposedFace startFaces, ComposedFace endFaces)
