@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
+using RebarMorphedLibrary;
+using RebarMorphedServer.Properties;
 
 namespace RebarMorphedServer
 {
@@ -32,9 +36,126 @@ namespace RebarMorphedServer
             }
         }
 
+        /// <summary>
+        /// The bar's centre line, where the first faces moved by their offset meet the second faces
+        /// moved by theirs: one ordered chain, FirstFace the first face, OriginalIntersectionTrf
+        /// where the faces themselves meet. Null, with the error message set, when there is no
+        /// such chain.
+        /// </summary>
         public static List<IntersectionInfo> GetOffsettedIntersectionBetweenFaces(RebarCurvesData data, ComposedFace first, ComposedFace second)
         {
-            throw new NotImplementedException();
+            RebarUpdateCurvesData updateData = data.GetRebarUpdateCurvesData();
+            Document document = updateData.GetDocument();
+            List<IntersectionInfo> raw = new List<IntersectionInfo>();
+            List<IntersectionInfo> moved = new List<IntersectionInfo>();
+            XYZ normal = null;
+            foreach (DalbezaFace firstFace in first.Faces)
+            {
+                foreach (DalbezaFace secondFace in second.Faces)
+                {
+                    List<IntersectionInfo> pieces = LongEnough(firstFace.IntersectWith(secondFace, document));
+                    if (pieces.Count == 0)
+                    {
+                        continue;
+                    }
+                    // The second face moved by its offset, as the plane touching it where the faces meet.
+                    XYZ middle = pieces[0].CurveTrf.Evaluate(0.5, true);
+                    XYZ secondNormal;
+                    secondFace.ProjectPointOnSurface(middle, out secondNormal);
+                    normal = normal ?? secondNormal;
+                    DalbezaFace cut = firstFace.getCuttingFace(Plane.CreateByNormalAndOrigin(secondNormal, middle + secondNormal * second.Offset));
+                    raw.AddRange(pieces);
+                    if (cut != null)
+                    {
+                        moved.AddRange(LongEnough(firstFace.IntersectWith(cut, document)).Select(info => new IntersectionInfo(firstFace, secondFace, info.CurveTrf)));
+                    }
+                }
+            }
+            List<List<IntersectionInfo>> chains = CurveCalculations.SplitIntoContinousCurveLoops(moved);
+            if (chains == null || chains.Count != 1)
+            {
+                updateData.ErrorMessage = Resources.string_doesnt_intersect;
+                return null;
+            }
+            List<IntersectionInfo> chain = JoinStraightPieces(chains[0]);
+            // Within the moved second face, each piece moves off its first face by the first offset.
+            CurveLoop loop = new CurveLoop();
+            List<double> distances = new List<double>();
+            foreach (IntersectionInfo info in chain)
+            {
+                XYZ firstNormal;
+                info.FirstFace.ProjectPointOnSurface(info.CurveTrf.Evaluate(0.5, true), out firstNormal);
+                double sine = info.CurveTrf.ComputeDerivatives(0.5, true).BasisX.Normalize().CrossProduct(normal).DotProduct(firstNormal);
+                if (Math.Abs(sine) < DoubleUtils.GetRevitAngleEps())
+                {
+                    updateData.ErrorMessage = Resources.string_partially_tangent_faces;
+                    return null;
+                }
+                loop.Append(info.CurveTrf);
+                distances.Add(first.Offset / sine);
+            }
+            List<Curve> offsetCurves = CurveLoop.CreateViaOffset(loop, distances, normal).ToList();
+            List<IntersectionInfo> result = new List<IntersectionInfo>();
+            for (int i = 0; i < chain.Count; i++)
+            {
+                if (offsetCurves[i].Length < DoubleUtils.ShortCurveLenghtTollerance)
+                {
+                    continue;
+                }
+                IntersectionInfo info = new IntersectionInfo(chain[i].FirstFace, chain[i].SecondFace, offsetCurves[i]);
+                info.OriginalIntersectionTrf = GetOriginalCurve(raw, info);
+                result.Add(info);
+            }
+            if (result.Count == 0)
+            {
+                updateData.ErrorMessage = Resources.string_doesnt_intersect;
+                return null;
+            }
+            // The chain starts at its smaller end, so that a regeneration keeps its direction.
+            if (GeomUtils.isSmallerThen(result[result.Count - 1].CurveTrf.GetEndPoint(1), result[0].CurveTrf.GetEndPoint(0)))
+            {
+                result = result.GetReversedCurves();
+            }
+            return result;
+        }
+
+        private static List<IntersectionInfo> LongEnough(List<IntersectionInfo> pieces)
+        {
+            return (pieces == null) ? new List<IntersectionInfo>() : pieces.Where(info => info.CurveTrf != null && info.CurveTrf.Length >= DoubleUtils.ShortCurveLenghtTollerance).ToList();
+        }
+
+        /// <summary>
+        /// Joins neighbouring lines of one face pair that run on in the same direction.
+        /// </summary>
+        private static List<IntersectionInfo> JoinStraightPieces(List<IntersectionInfo> chain)
+        {
+            List<IntersectionInfo> joined = new List<IntersectionInfo> { chain[0] };
+            for (int i = 1; i < chain.Count; i++)
+            {
+                IntersectionInfo last = joined[joined.Count - 1];
+                Line previous = last.CurveTrf as Line;
+                Line next = chain[i].CurveTrf as Line;
+                if (previous != null && next != null && last.FirstFace == chain[i].FirstFace && last.SecondFace == chain[i].SecondFace && BarGeomUtil.vecsAreParallel(previous.Direction, next.Direction) == 1)
+                {
+                    joined[joined.Count - 1] = new IntersectionInfo(last.FirstFace, last.SecondFace, Line.CreateBound(previous.GetEndPoint(0), next.GetEndPoint(1)));
+                    continue;
+                }
+                joined.Add(chain[i]);
+            }
+            return joined;
+        }
+
+        /// <summary>
+        /// The raw intersection of the piece's faces nearest to the piece, running the same way.
+        /// </summary>
+        private static Curve GetOriginalCurve(List<IntersectionInfo> raw, IntersectionInfo info)
+        {
+            XYZ middle = info.CurveTrf.Evaluate(0.5, true);
+            Curve original = raw.Where(r => r.FirstFace == info.FirstFace && r.SecondFace == info.SecondFace)
+                .OrderBy(r => r.CurveTrf.Evaluate(0.5, true).DistanceTo(middle))
+                .First().CurveTrf;
+            XYZ start = info.CurveTrf.GetEndPoint(0);
+            return (original.GetEndPoint(1).DistanceTo(start) < original.GetEndPoint(0).DistanceTo(start)) ? original.CreateReversed() : original;
         }
     }
 }

@@ -34,9 +34,19 @@ namespace RebarMorphedServer
 
         public double ReinforcementOffset { get; }
 
+        /// <summary>
+        /// Reverses the end bar when it runs against the start bar, so that their starts pair up.
+        /// </summary>
         public void AllignStartEndRebars()
         {
-            throw new NotImplementedException();
+            XYZ startStart = StartRebarCurves[0].CurveTrf.GetEndPoint(0);
+            XYZ startEnd = StartRebarCurves[StartRebarCurves.Count - 1].CurveTrf.GetEndPoint(1);
+            XYZ endStart = EndRebarCurves[0].CurveTrf.GetEndPoint(0);
+            XYZ endEnd = EndRebarCurves[EndRebarCurves.Count - 1].CurveTrf.GetEndPoint(1);
+            if (startStart.DistanceTo(endEnd) + startEnd.DistanceTo(endStart) < startStart.DistanceTo(endStart) + startEnd.DistanceTo(endEnd))
+            {
+                EndRebarCurves = EndRebarCurves.GetReversedCurves();
+            }
         }
 
         public bool GenerateInterpolatingLines(ThreadedBehavior behavior)
