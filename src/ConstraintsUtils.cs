@@ -58,7 +58,8 @@ namespace RebarMorphedServer
                     {
                         continue;
                     }
-                    // The second face moved by its offset, as the plane touching it where the faces meet.
+                    // The second face moved by its offset, as the plane touching it where the
+                    // faces meet.
                     XYZ middle = pieces[0].CurveTrf.Evaluate(0.5, true);
                     XYZ secondNormal;
                     secondFace.ProjectPointOnSurface(middle, out secondNormal);
@@ -67,7 +68,10 @@ namespace RebarMorphedServer
                     raw.AddRange(pieces);
                     if (cut != null)
                     {
-                        moved.AddRange(LongEnough(firstFace.IntersectWith(cut, document)).Select(info => new IntersectionInfo(firstFace, secondFace, info.CurveTrf)));
+                        moved.AddRange(LongEnough(firstFace.IntersectWith(cut, document))
+                            .Select(info => ClipToSpan(info.CurveTrf, pieces))
+                            .Where(curve => curve != null)
+                            .Select(curve => new IntersectionInfo(firstFace, secondFace, curve)));
                     }
                 }
             }
@@ -78,7 +82,8 @@ namespace RebarMorphedServer
                 return null;
             }
             List<IntersectionInfo> chain = JoinStraightPieces(chains[0]);
-            // Within the moved second face, each piece moves off its first face by the first offset.
+            // Within the moved second face, each piece moves off its first face by the first
+            // offset.
             CurveLoop loop = new CurveLoop();
             List<double> distances = new List<double>();
             foreach (IntersectionInfo info in chain)
@@ -111,12 +116,30 @@ namespace RebarMorphedServer
                 updateData.ErrorMessage = Resources.string_doesnt_intersect;
                 return null;
             }
-            // The chain starts at its smaller end, so that a regeneration keeps its direction.
-            if (GeomUtils.isSmallerThen(result[result.Count - 1].CurveTrf.GetEndPoint(1), result[0].CurveTrf.GetEndPoint(0)))
+            return OrientChain(result);
+        }
+
+        /// <summary>
+        /// Starts an open chain at its smaller end, and a closed one at its smallest joint running
+        /// towards its smaller side, so that a regeneration keeps the direction and the start and
+        /// end bars pair up.
+        /// </summary>
+        private static List<IntersectionInfo> OrientChain(List<IntersectionInfo> chain)
+        {
+            if (!chain[chain.Count - 1].CurveTrf.GetEndPoint(1).IsAlmostEqualTo(chain[0].CurveTrf.GetEndPoint(0)))
             {
-                result = result.GetReversedCurves();
+                return GeomUtils.isSmallerThen(chain[chain.Count - 1].CurveTrf.GetEndPoint(1), chain[0].CurveTrf.GetEndPoint(0)) ? chain.GetReversedCurves() : chain;
             }
-            return result;
+            int first = 0;
+            for (int i = 1; i < chain.Count; i++)
+            {
+                if (GeomUtils.isSmallerThen(chain[i].CurveTrf.GetEndPoint(0), chain[first].CurveTrf.GetEndPoint(0)))
+                {
+                    first = i;
+                }
+            }
+            chain = chain.Skip(first).Concat(chain.Take(first)).ToList();
+            return GeomUtils.isSmallerThen(chain[chain.Count - 1].CurveTrf.Evaluate(0.5, true), chain[0].CurveTrf.Evaluate(0.5, true)) ? chain.GetReversedCurves() : chain;
         }
 
         private static List<IntersectionInfo> LongEnough(List<IntersectionInfo> pieces)
@@ -125,24 +148,61 @@ namespace RebarMorphedServer
         }
 
         /// <summary>
-        /// Joins neighbouring lines of one face pair that run on in the same direction.
+        /// The part of the curve alongside the raw pieces, so that a second face smaller than the
+        /// first bounds the bar; null when too short.
+        /// </summary>
+        private static Curve ClipToSpan(Curve curve, List<IntersectionInfo> pieces)
+        {
+            List<double> parameters = pieces.SelectMany(info => new[] { info.CurveTrf.GetEndPoint(0), info.CurveTrf.GetEndPoint(1) })
+                .Select(point => curve.Project(point).Parameter)
+                .ToList();
+            double start = parameters.Min(), end = parameters.Max();
+            if ((end - start) * curve.Length / (curve.GetEndParameter(1) - curve.GetEndParameter(0)) < DoubleUtils.ShortCurveLenghtTollerance)
+            {
+                return null;
+            }
+            return curve.MakeBound(start, end);
+        }
+
+        /// <summary>
+        /// Joins neighbouring lines of one face pair that run on in the same direction, across the
+        /// closing joint too when the chain is closed.
         /// </summary>
         private static List<IntersectionInfo> JoinStraightPieces(List<IntersectionInfo> chain)
         {
             List<IntersectionInfo> joined = new List<IntersectionInfo> { chain[0] };
             for (int i = 1; i < chain.Count; i++)
             {
-                IntersectionInfo last = joined[joined.Count - 1];
-                Line previous = last.CurveTrf as Line;
-                Line next = chain[i].CurveTrf as Line;
-                if (previous != null && next != null && last.FirstFace == chain[i].FirstFace && last.SecondFace == chain[i].SecondFace && BarGeomUtil.vecsAreParallel(previous.Direction, next.Direction) == 1)
+                IntersectionInfo both = JoinLines(joined[joined.Count - 1], chain[i]);
+                if (both != null)
                 {
-                    joined[joined.Count - 1] = new IntersectionInfo(last.FirstFace, last.SecondFace, Line.CreateBound(previous.GetEndPoint(0), next.GetEndPoint(1)));
+                    joined[joined.Count - 1] = both;
                     continue;
                 }
                 joined.Add(chain[i]);
             }
+            IntersectionInfo closing = (joined.Count > 1 && joined[joined.Count - 1].CurveTrf.GetEndPoint(1).IsAlmostEqualTo(joined[0].CurveTrf.GetEndPoint(0))) ? JoinLines(joined[joined.Count - 1], joined[0]) : null;
+            if (closing != null)
+            {
+                joined[0] = closing;
+                joined.RemoveAt(joined.Count - 1);
+            }
             return joined;
+        }
+
+        /// <summary>
+        /// One line for two lines of one face pair, the second running on from the first in the
+        /// same direction, or null.
+        /// </summary>
+        private static IntersectionInfo JoinLines(IntersectionInfo first, IntersectionInfo second)
+        {
+            Line previous = first.CurveTrf as Line;
+            Line next = second.CurveTrf as Line;
+            if (previous == null || next == null || first.FirstFace != second.FirstFace || first.SecondFace != second.SecondFace || BarGeomUtil.vecsAreParallel(previous.Direction, next.Direction) != 1)
+            {
+                return null;
+            }
+            return new IntersectionInfo(first.FirstFace, first.SecondFace, Line.CreateBound(previous.GetEndPoint(0), next.GetEndPoint(1)));
         }
 
         /// <summary>

@@ -87,9 +87,30 @@ namespace RebarMorphedServer
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The bar through the curve's points: lines between them, neighbours that run on in the
+        /// same direction joined into one. Null when there are fewer than two points.
+        /// </summary>
         public static List<Curve> GetSmartCurves(DalbezaCurve curve, double bendingRadius)
         {
-            throw new NotImplementedException();
+            List<Curve> curves = curve.GetCurves();
+            if (curves == null || curves.Count == 0)
+            {
+                return null;
+            }
+            List<Curve> joined = new List<Curve> { curves[0] };
+            for (int i = 1; i < curves.Count; i++)
+            {
+                Line previous = joined[joined.Count - 1] as Line;
+                Line next = curves[i] as Line;
+                if (previous != null && next != null && BarGeomUtil.vecsAreParallel(previous.Direction, next.Direction) == 1)
+                {
+                    joined[joined.Count - 1] = Line.CreateBound(previous.GetEndPoint(0), next.GetEndPoint(1));
+                    continue;
+                }
+                joined.Add(curves[i]);
+            }
+            return joined;
         }
     }
 }

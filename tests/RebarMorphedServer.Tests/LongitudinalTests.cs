@@ -89,6 +89,8 @@ namespace RebarMorphedServer.Tests
         [InlineData("target 0 1 zmax -0.1;target 1 1 zmin -0.1", "Doesn't intersect")]
         [InlineData("target 0 1 zmax -0.1;target 1 2 ymin -0.1", "Doesn't intersect")]
         [InlineData("layout FixedNumber;bars 2;target 0 1 zmax -0.1;target 1 1 ymin -0.1;target 2 1 zmin 0", "Doesn't intersect")]
+        [InlineData("layout NumberWithSpacing;bars 3;spacing 0.5;target 0 1 zmax -0.1;target 1 1 ymin -0.1;target 2 1 ymax -0.1", "The number of bars will be incorrect with the input spacing. Please modify the spacing or revert to manual mode.")]
+        [InlineData("layout MaximumSpacing;spacing 0.0005;target 0 1 zmax -0.1;target 1 1 ymin -0.1;target 2 1 ymax -0.1", "Too many bars, please change the distribution parameters or manually select the number of bars.")]
         public void GenerationFailsWithTheReason(string targets, string message)
         {
             HostRun run = Run(Beam + targets);
