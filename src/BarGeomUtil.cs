@@ -47,14 +47,49 @@ namespace RebarMorphedServer
             return (ab > 0.0) ? 1 : -1;
         }
 
+        /// <summary>
+        /// Reverses the bar when it runs against the reference: against its end points for an open
+        /// reference, against its tangent at the nearest point for a closed one. True when the bar
+        /// was reversed.
+        /// </summary>
         public static bool AlignBars(List<IntersectionInfo> reference, ref List<IntersectionInfo> bar)
         {
-            throw new NotImplementedException();
+            bool reverse;
+            if (isClosedLoop(reference))
+            {
+                XYZ tangent = null;
+                XYZ middle = DalbezaCurveUtils.Evaluate(bar.GetCurves(), 0.5, ref tangent);
+                IntersectionResult nearest = null;
+                Curve nearestCurve = null;
+                foreach (IntersectionInfo info in reference)
+                {
+                    IntersectionResult result = info.CurveTrf.Project(middle);
+                    if (nearest == null || result.Distance < nearest.Distance)
+                    {
+                        nearest = result;
+                        nearestCurve = info.CurveTrf;
+                    }
+                }
+                reverse = nearestCurve.ComputeDerivatives(nearest.Parameter, false).BasisX.DotProduct(tangent) < 0;
+            }
+            else
+            {
+                XYZ refStart = reference[0].CurveTrf.GetEndPoint(0);
+                XYZ refEnd = reference[reference.Count - 1].CurveTrf.GetEndPoint(1);
+                XYZ start = bar[0].CurveTrf.GetEndPoint(0);
+                XYZ end = bar[bar.Count - 1].CurveTrf.GetEndPoint(1);
+                reverse = start.DistanceTo(refEnd) + end.DistanceTo(refStart) < start.DistanceTo(refStart) + end.DistanceTo(refEnd);
+            }
+            if (reverse)
+            {
+                bar = bar.GetReversedCurves();
+            }
+            return reverse;
         }
 
         public static bool isClosedLoop(List<IntersectionInfo> loop)
         {
-            throw new NotImplementedException();
+            return loop[0].CurveTrf.GetEndPoint(0).IsAlmostEqualTo(loop[loop.Count - 1].CurveTrf.GetEndPoint(1));
         }
 
         public static List<IntersectionInfo> GetAproximatedCurves(RebarCurvesData data, List<IntersectionInfo> curves)

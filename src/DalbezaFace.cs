@@ -150,7 +150,9 @@ namespace RebarMorphedServer
         /// </summary>
         public List<IntersectionInfo> IntersectRevitFaceWithCreatedFace(Document doc, DalbezaFace createdFace, XYZ point)
         {
-            List<IntersectionInfo> result = Face.Intersect(createdFace.Face)
+            // The created face covers this whole face, so cutting by its plane gives the same
+            // curves, without the points where an edge only touches it.
+            List<IntersectionInfo> result = Face.Intersect(((PlanarFace)createdFace.Face).GetPlane())
                 .Where(curve => curve.Length >= DoubleUtils.ShortCurveLenghtTollerance)
                 .Select(curve => new IntersectionInfo(this, createdFace, curve))
                 .ToList();
@@ -170,7 +172,8 @@ namespace RebarMorphedServer
             {
                 return null;
             }
-            return curves.Select(curve => new IntersectionInfo(this, other, curve)).ToList();
+            return curves.Where(curve => curve.Length >= DoubleUtils.ShortCurveLenghtTollerance)
+                .Select(curve => new IntersectionInfo(this, other, curve)).ToList();
         }
     }
 }
