@@ -38,7 +38,7 @@ namespace RebarMorphedServer
             }
         }
 
-        private DalbezaFace(Face face)
+        internal DalbezaFace(Face face)
         {
             Face = face;
             Transform = Transform.Identity;
