@@ -93,6 +93,24 @@ target 2 1 ymin 0
             }
         }
 
+        // The cover: each piece is offset by its face's offset (zmax 0.2 here), none with
+        // OffsetIntersection off, and pieces meeting within TangentFacesAngle take the largest.
+        [Theory]
+        [InlineData("", 0.1, 0.2)]
+        [InlineData("OffsetIntersection 0", 0.0, 0.0)]
+        [InlineData("TangentFacesAngle 2", 0.2, 0.2)]
+        public void SettingsDecideTheCover(string settings, double side, double top)
+        {
+            HostRun run = Run(Beam.Replace("zmax -0.1", "zmax -0.2") + "layout Single\n", settings);
+
+            Assert.True(run.Generated, run.UpdateData.ErrorMessage);
+            List<XYZ> points = Points(run.GeneratedBars[0]);
+            AssertPoint(5, side, 0, points[0]);
+            AssertPoint(5, side, 1.5 - top, points[1]);
+            AssertPoint(5, 1 - side, 1.5 - top, points[2]);
+            AssertPoint(5, 1 - side, 0, points[3]);
+        }
+
         // Start and end path faces cut an open path back to their offsets (tried the other way
         // round when the path runs from the end face); on a closed path, the loop round the beam's
         // bottom, negative offsets cut that length off both ends.
