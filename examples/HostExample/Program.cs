@@ -32,7 +32,7 @@ namespace HostExample
                 return 1;
             }
             Console.WriteLine("generate: ok, {0} bars", run.GeneratedBars.Count);
-            PrintBars(run, run.GeneratedBars);
+            PrintBars(run, run.GeneratedBars, false);
             if (run.DistributionPath != null)
             {
                 Console.WriteLine("path: {0}", Describe(run.DistributionPath));
@@ -40,7 +40,7 @@ namespace HostExample
             Console.WriteLine(run.Trimmed == true ? "trim/extend: ok" : "trim/extend: failed: " + (run.UpdateData.ErrorMessage ?? ""));
             if (run.Trimmed == true)
             {
-                PrintBars(run, run.Bars);
+                PrintBars(run, run.Bars, true);
             }
             if (!run.PositionsSet)
             {
@@ -53,13 +53,13 @@ namespace HostExample
             return 0;
         }
 
-        private static void PrintBars(HostRun run, IList<IList<Curve>> bars)
+        private static void PrintBars(HostRun run, IList<IList<Curve>> bars, bool hooks)
         {
             for (int i = 0; i < bars.Count; i++)
             {
                 Console.WriteLine("bar {0}: {1}", i, Describe(bars[i]));
                 XYZ start = run.UpdateData.GetHookPlaneNormalForBarIdx(0, i), end = run.UpdateData.GetHookPlaneNormalForBarIdx(1, i);
-                if (start != null || end != null)
+                if (hooks && (start != null || end != null))
                 {
                     Console.WriteLine("hooks {0}: start {1} end {2}", i, start?.ToString() ?? "none", end?.ToString() ?? "none");
                 }
