@@ -1,6 +1,7 @@
 using System.Linq;
 using HostExample;
 using Xunit;
+using static RebarMorphedServer.Tests.Host;
 using static RebarMorphedServer.Tests.LongitudinalTests;
 
 namespace RebarMorphedServer.Tests

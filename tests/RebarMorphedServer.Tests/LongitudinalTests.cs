@@ -5,33 +5,13 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using HostExample;
 using Xunit;
+using static RebarMorphedServer.Tests.Host;
 
 namespace RebarMorphedServer.Tests
 {
     public class LongitudinalTests
     {
         private const string Beam = "box 1 0 0 0 10 1 1.5\nbox 2 0 5 0 10 6 1.5\nserver Morphed bars\n";
-
-        /// <summary>
-        /// Runs the scenario as the host does, with the settings file written beside the plug-in
-        /// while it runs.
-        /// </summary>
-        internal static HostRun Run(string scenario, string settings = null)
-        {
-            string file = Path.Combine(AppContext.BaseDirectory, "FreeFormDebugIni.txt");
-            try
-            {
-                if (settings != null)
-                {
-                    File.WriteAllText(file, settings.Replace(";", "\n"));
-                }
-                return HostRun.Run(Scenario.Parse(scenario.Replace(";", "\n")));
-            }
-            finally
-            {
-                File.Delete(file);
-            }
-        }
 
         /// <summary>
         /// The bar's curves are connected and pass through the points given as x, y, z triples:

@@ -5,6 +5,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using HostExample;
 using Xunit;
+using static RebarMorphedServer.Tests.Host;
 
 namespace RebarMorphedServer.Tests
 {
@@ -20,30 +21,6 @@ target 0 1 ymin -0.1
 target 1 1 zmin 0
 target 2 1 ymin 0
 ";
-
-        internal static HostRun Run(string scenario, string settings = "", Action<Scenario> change = null)
-        {
-            string ini = Path.Combine(AppContext.BaseDirectory, "FreeFormDebugIni.txt");
-            try
-            {
-                if (settings != "")
-                {
-                    File.WriteAllText(ini, settings);
-                }
-                Scenario parsed = Scenario.Parse(scenario);
-                change?.Invoke(parsed);
-                return HostRun.Run(parsed);
-            }
-            finally
-            {
-                File.Delete(ini);
-            }
-        }
-
-        internal static void AssertPoint(double x, double y, double z, XYZ point, double tolerance = 1e-6)
-        {
-            Assert.True(point.IsAlmostEqualTo(new XYZ(x, y, z), tolerance), "expected (" + x + ", " + y + ", " + z + "), got " + point);
-        }
 
         internal static List<XYZ> Points(IList<Curve> bar)
         {

@@ -4,6 +4,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using HostExample;
 using Xunit;
+using static RebarMorphedServer.Tests.Host;
 using static RebarMorphedServer.Tests.TransversalOpenBarsTests;
 
 namespace RebarMorphedServer.Tests
