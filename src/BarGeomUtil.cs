@@ -211,17 +211,7 @@ namespace RebarMorphedServer
                 stirrup.AddRange(chain);
             }
             AddJoin(stirrup, stirrup[0], normal);
-            if (!IsStirrupConvex(stirrup))
-            {
-                return false;
-            }
-            List<IntersectionInfo> approximated = GetAproximatedCurves(data, stirrup);
-            if (approximated == null)
-            {
-                return false;
-            }
-            barData.barSegments = approximated;
-            return true;
+            return SetConvexStirrup(data, ref barData, stirrup);
         }
 
         /// <summary>
@@ -266,16 +256,24 @@ namespace RebarMorphedServer
             }
             List<IntersectionInfo> closed = new List<IntersectionInfo>(loop);
             AddJoin(closed, closed[0], normal);
-            if (!IsStirrupConvex(closed))
+            return SetConvexStirrup(data, ref barData, closed);
+        }
+
+        /// <summary>
+        /// Makes the stirrup the bar's segments, approximated, when it is convex.
+        /// </summary>
+        private static bool SetConvexStirrup(RebarCurvesData data, ref BarData barData, List<IntersectionInfo> stirrup)
+        {
+            if (!IsStirrupConvex(stirrup))
             {
                 return false;
             }
-            List<IntersectionInfo> closedApproximated = GetAproximatedCurves(data, closed);
-            if (closedApproximated == null)
+            List<IntersectionInfo> approximated = GetAproximatedCurves(data, stirrup);
+            if (approximated == null)
             {
                 return false;
             }
-            barData.barSegments = closedApproximated;
+            barData.barSegments = approximated;
             return true;
         }
 

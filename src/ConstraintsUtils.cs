@@ -196,13 +196,12 @@ namespace RebarMorphedServer
         /// </summary>
         private static IntersectionInfo JoinLines(IntersectionInfo first, IntersectionInfo second)
         {
-            Line previous = first.CurveTrf as Line;
-            Line next = second.CurveTrf as Line;
-            if (previous == null || next == null || first.FirstFace != second.FirstFace || first.SecondFace != second.SecondFace || BarGeomUtil.vecsAreParallel(previous.Direction, next.Direction) != 1)
+            if (first.FirstFace != second.FirstFace || first.SecondFace != second.SecondFace)
             {
                 return null;
             }
-            return new IntersectionInfo(first.FirstFace, first.SecondFace, Line.CreateBound(previous.GetEndPoint(0), next.GetEndPoint(1)));
+            Line both = CurveUtils.JoinLines(first.CurveTrf, second.CurveTrf);
+            return (both == null) ? null : new IntersectionInfo(first.FirstFace, first.SecondFace, both);
         }
 
         /// <summary>

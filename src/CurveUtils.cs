@@ -22,6 +22,21 @@ namespace RebarMorphedServer
         /// Walks from the bar end (0 start, 1 end) into the bar and returns, normalised, the first
         /// hook direction a face gives at the host offset, not parallel to the bar; null when none.
         /// </summary>
+        /// <summary>
+        /// One line for two lines, the second running on from the first in the same direction, or
+        /// null.
+        /// </summary>
+        public static Line JoinLines(Curve first, Curve second)
+        {
+            Line previous = first as Line;
+            Line next = second as Line;
+            if (previous == null || next == null || BarGeomUtil.vecsAreParallel(previous.Direction, next.Direction) != 1)
+            {
+                return null;
+            }
+            return Line.CreateBound(previous.GetEndPoint(0), next.GetEndPoint(1));
+        }
+
         public static XYZ findHookAlongBar(IList<Curve> bar, IList<DalbezaFace> faces, int end, double hostOffset)
         {
             const int samples = 20;

@@ -33,7 +33,6 @@ namespace RebarMorphedServer
         /// </summary>
         public static List<XYZ> CustomTessellate(List<Curve> curves, int numberOfPoints)
         {
-            double total = curves.Sum(curve => curve.ApproximateLength);
             List<XYZ> points = new List<XYZ>();
             for (int i = 0; i < numberOfPoints; i++)
             {
@@ -172,11 +171,10 @@ namespace RebarMorphedServer
             List<Curve> joined = new List<Curve> { curves[0] };
             for (int i = 1; i < curves.Count; i++)
             {
-                Line previous = joined[joined.Count - 1] as Line;
-                Line next = curves[i] as Line;
-                if (previous != null && next != null && BarGeomUtil.vecsAreParallel(previous.Direction, next.Direction) == 1)
+                Line both = CurveUtils.JoinLines(joined[joined.Count - 1], curves[i]);
+                if (both != null)
                 {
-                    joined[joined.Count - 1] = Line.CreateBound(previous.GetEndPoint(0), next.GetEndPoint(1));
+                    joined[joined.Count - 1] = both;
                     continue;
                 }
                 joined.Add(curves[i]);

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Autodesk.Revit.DB;
 using HostExample;
 using Xunit;
@@ -29,6 +31,14 @@ namespace RebarMorphedServer.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        /// <summary>
+        /// The start of each curve of the bar, then the end of the last.
+        /// </summary>
+        public static List<XYZ> Points(IList<Curve> bar)
+        {
+            return bar.Select(c => c.GetEndPoint(0)).Concat(new[] { bar[bar.Count - 1].GetEndPoint(1) }).ToList();
         }
 
         public static void AssertPoint(double x, double y, double z, XYZ point, double tolerance = 1e-6)

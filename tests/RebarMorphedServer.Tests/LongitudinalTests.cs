@@ -19,7 +19,7 @@ namespace RebarMorphedServer.Tests
         /// </summary>
         internal static void AssertBar(IList<Curve> bar, params double[] points)
         {
-            List<XYZ> ends = bar.Select(c => c.GetEndPoint(0)).Concat(new[] { bar[bar.Count - 1].GetEndPoint(1) }).ToList();
+            List<XYZ> ends = Points(bar);
             Assert.Equal(points.Length / 3, ends.Count);
             for (int i = 0; i < ends.Count; i++)
             {

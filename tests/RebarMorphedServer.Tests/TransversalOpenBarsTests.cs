@@ -22,11 +22,6 @@ target 1 1 zmin 0
 target 2 1 ymin 0
 ";
 
-        internal static List<XYZ> Points(IList<Curve> bar)
-        {
-            return bar.Select(c => c.GetEndPoint(0)).Concat(new[] { bar.Last().GetEndPoint(1) }).ToList();
-        }
-
         // A U at cover depth in the plane x = station, from the ymin side over the top to the ymax
         // side, with hook normals along the beam.
         private static void AssertU(HostRun run, int bar, double station)

@@ -5,7 +5,6 @@ using Autodesk.Revit.DB;
 using HostExample;
 using Xunit;
 using static RebarMorphedServer.Tests.Host;
-using static RebarMorphedServer.Tests.TransversalOpenBarsTests;
 
 namespace RebarMorphedServer.Tests
 {
