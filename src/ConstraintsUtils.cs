@@ -100,6 +100,13 @@ namespace RebarMorphedServer
                 distances.Add(first.Offset / sine);
             }
             List<Curve> offsetCurves = CurveLoop.CreateViaOffset(loop, distances, normal).ToList();
+            if (loop.IsOpen())
+            {
+                // The ends move along the bar to where the first faces end, not square to the end
+                // pieces, so that the chords of a curved face stop at its edges.
+                offsetCurves[0] = MoveEndAcross(offsetCurves[0], 0, chain[0], normal);
+                offsetCurves[chain.Count - 1] = MoveEndAcross(offsetCurves[chain.Count - 1], 1, chain[chain.Count - 1], normal);
+            }
             List<IntersectionInfo> result = new List<IntersectionInfo>();
             for (int i = 0; i < chain.Count; i++)
             {
@@ -140,6 +147,25 @@ namespace RebarMorphedServer
             }
             chain = chain.Skip(first).Concat(chain.Take(first)).ToList();
             return GeomUtils.isSmallerThen(chain[chain.Count - 1].CurveTrf.Evaluate(0.5, true), chain[0].CurveTrf.Evaluate(0.5, true)) ? chain.GetReversedCurves() : chain;
+        }
+
+        /// <summary>
+        /// The line with its end moved along it onto the plane through the piece's end that holds
+        /// both faces' normals there; other curves as they are.
+        /// </summary>
+        private static Curve MoveEndAcross(Curve curve, int end, IntersectionInfo piece, XYZ secondNormal)
+        {
+            Line line = curve as Line;
+            XYZ point = piece.CurveTrf.GetEndPoint(end);
+            XYZ firstNormal;
+            piece.FirstFace.ProjectPointOnSurface(point, out firstNormal);
+            XYZ across = firstNormal.CrossProduct(secondNormal);
+            if (line == null || Math.Abs(line.Direction.DotProduct(across)) < DoubleUtils.GetRevitAngleEps())
+            {
+                return curve;
+            }
+            XYZ moved = line.GetEndPoint(end) + line.Direction * ((point - line.GetEndPoint(end)).DotProduct(across) / line.Direction.DotProduct(across));
+            return (end == 0) ? Line.CreateBound(moved, line.GetEndPoint(1)) : Line.CreateBound(line.GetEndPoint(0), moved);
         }
 
         private static List<IntersectionInfo> LongEnough(List<IntersectionInfo> pieces)

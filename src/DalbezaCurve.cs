@@ -98,6 +98,9 @@ namespace RebarMorphedServer
 
             // Remove duplication
             IList<XYZ> distinctPoints = ControlPoints.Distinct(new XyzEqualityComparer()).ToList();
+            // A closed curve keeps its closing point.
+            if (distinctPoints.Count > 2 && ControlPoints[0].IsAlmostEqualTo(ControlPoints[ControlPoints.Count - 1]))
+                distinctPoints.Add(ControlPoints[0]);
             // This rewrites ControlPoints itself, so duplicates stay removed after this call and
             // later calls see the shorter list.
             ControlPoints.Clear();

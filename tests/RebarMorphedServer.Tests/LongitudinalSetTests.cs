@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using Autodesk.Revit.DB;
 using HostExample;
 using Xunit;
 using static RebarMorphedServer.Tests.Host;
@@ -10,6 +13,7 @@ namespace RebarMorphedServer.Tests
     {
         private const string Slab = "box 1 0 0 0 10 6 1;box 2 0 6 0 9 7 1;server Morphed bars;target 0 1 zmax -0.1;target 1 1 ymin -0.1;";
         private const string Multithreaded = "MultithreadedMorphedServer 1";
+        private const string Cylinder = "cylinder 3 1 1 0 6 2;server Morphed bars;layout FixedNumber;target 0 3 side1 -0.2;target 1 3 bottom -0.3;target 2 3 top -0.3;";
 
         [Theory]
         [InlineData("layout FixedNumber;bars 5", null, new[] { 0.1, 1.55, 3.0, 4.45, 5.9 })]
@@ -87,5 +91,54 @@ namespace RebarMorphedServer.Tests
             Assert.False(run.Generated);
             Assert.Equal("We couldn't find a valid direction when flipping the face... Try running the command again with a modified host or a different hook position", run.UpdateData.ErrorMessage);
         }
+    
+        [Theory]
+        [InlineData(null)]
+        [InlineData("Triangulation 0")]
+        [InlineData(Multithreaded)]
+        public void BarsOverHalfACylinderEndAtItsEdges(string settings)
+        {
+            HostRun run = Run(Cylinder + "bars 4", settings);
+
+            Assert.True(run.Generated, run.UpdateData.ErrorMessage);
+            double[] zs = { 0.3, 2.1, 3.9, 5.7 };
+            Assert.Equal(zs.Length, run.GeneratedBars.Count);
+            for (int i = 0; i < zs.Length; i++)
+            {
+                List<XYZ> points = AssertOnCylinder(run.GeneratedBars[i], zs[i]);
+                AssertPoint(-0.8, 1, zs[i], points[0], DoubleUtils.ShortCurveLenghtTollerance);
+                AssertPoint(2.8, 1, zs[i], points[points.Count - 1], DoubleUtils.ShortCurveLenghtTollerance);
+            }
+        }
+
+        [Theory]
+        [InlineData(null)]
+        [InlineData("Triangulation 0")]
+        [InlineData(Multithreaded)]
+        public void BarsRoundACylinderClose(string settings)
+        {
+            HostRun run = Run(Cylinder + "target 0 3 side2 -0.2;bars 3", settings);
+
+            Assert.True(run.Generated, run.UpdateData.ErrorMessage);
+            double[] zs = { 0.3, 3.0, 5.7 };
+            Assert.Equal(zs.Length, run.GeneratedBars.Count);
+            for (int i = 0; i < zs.Length; i++)
+            {
+                List<XYZ> points = AssertOnCylinder(run.GeneratedBars[i], zs[i]);
+                Assert.True(points[0].IsAlmostEqualTo(points[points.Count - 1], DoubleUtils.ShortCurveLenghtTollerance), points[0] + " " + points[points.Count - 1]);
+                Assert.InRange(run.GeneratedBars[i].Sum(curve => curve.Length), 0.99 * 2 * Math.PI * 1.8, 1.01 * 2 * Math.PI * 1.8);
+            }
+        }
+
+        /// <summary>
+        /// The bar's points lie at the cover depth of the cylinder's side, at the height given.
+        /// </summary>
+        private static List<XYZ> AssertOnCylinder(IList<Curve> bar, double z)
+        {
+            List<XYZ> points = Points(bar);
+            Assert.All(points, point => Assert.True(Math.Abs(new XYZ(point.X - 1, point.Y - 1, 0).GetLength() - 1.8) < DoubleUtils.ShortCurveLenghtTollerance && Math.Abs(point.Z - z) < DoubleUtils.ShortCurveLenghtTollerance, point.ToString()));
+            return points;
+        }
     }
 }
+
