@@ -23,6 +23,7 @@ namespace HostExample
         public int EndHandle;
         public RebarUpdateCurvesData UpdateData;
         public bool Generated;
+        public int AddedBars;
         public List<IList<Curve>> GeneratedBars = new List<IList<Curve>>();
         public IList<Curve> DistributionPath;
         public bool? Trimmed;
@@ -39,7 +40,11 @@ namespace HostExample
                 .FirstOrDefault(s => s != null && (s.GetName() == nameOrId || s.GetServerId().ToString().Equals(nameOrId, StringComparison.OrdinalIgnoreCase)));
         }
 
-        public static HostRun Run(Scenario scenario)
+        /// <summary>
+        /// For a workshop-only scenario the host first generates the rebar, then makes the
+        /// workshop-only update of it; beforeUpdate changes the scenario in between.
+        /// </summary>
+        public static HostRun Run(Scenario scenario, Action<Scenario> beforeUpdate = null)
         {
             var run = new HostRun();
             var app = new RebarUpdateApp();
@@ -64,41 +69,60 @@ namespace HostExample
                 }
             }
 
-            run.UpdateData = new RebarUpdateCurvesData(scenario.Document, scenario.CreateConstraints(run.StartHandle, run.EndHandle))
+            run.Update(scenario, false, scenario.GivenBars, null);
+            if (scenario.WorkshopOnly && run.Generated)
+            {
+                beforeUpdate?.Invoke(scenario);
+                run.Update(scenario, true, run.Bars, run.DistributionPath);
+            }
+            return run;
+        }
+
+        /// <summary>
+        /// One update of the rebar, whose bars and distribution path are given: they are kept
+        /// when the server adds no bars. Bars given by the scenario stand for the rebar's existing
+        /// bars: the first update makes no generation then.
+        /// </summary>
+        private void Update(Scenario scenario, bool workshopOnly, List<IList<Curve>> bars, IList<Curve> path)
+        {
+            UpdateData = new RebarUpdateCurvesData(scenario.Document, scenario.CreateConstraints(StartHandle, EndHandle))
             {
                 LayoutRule = scenario.Layout,
                 BarsNumber = scenario.Bars,
                 Spacing = scenario.Spacing,
                 BarDiameter = scenario.Diameter,
-                OnlyWorkshopInstructionsChanged = scenario.WorkshopOnly
+                OnlyWorkshopInstructionsChanged = workshopOnly
             };
-            var curvesData = new RebarCurvesData(run.UpdateData);
-            // Bars given by the scenario stand for the rebar's existing bars: no generation.
-            run.Generated = scenario.GivenBars.Count > 0 || run.Server.GenerateCurves(curvesData);
-            if (!run.Generated)
+            if (bars.Count > 0)
             {
-                return run;
+                UpdateData.SetBars(bars);
             }
-            run.GeneratedBars = scenario.GivenBars.Count > 0 ? scenario.GivenBars.ToList() : Enumerable.Range(0, curvesData.GetNumberOfAddedBars()).Select(curvesData.GetAddedBarGeometry).ToList();
-            run.DistributionPath = curvesData.GetDistributionPath();
-            if (run.GeneratedBars.Count > 0)
+            var curvesData = new RebarCurvesData(UpdateData);
+            Generated = (scenario.GivenBars.Count > 0 && !workshopOnly) || Server.GenerateCurves(curvesData);
+            if (!Generated)
             {
-                run.UpdateData.SetBars(run.GeneratedBars);
+                return;
             }
-            run.Bars = run.GeneratedBars;
+            AddedBars = curvesData.GetNumberOfAddedBars();
+            GeneratedBars = (AddedBars > 0) ? Enumerable.Range(0, AddedBars).Select(curvesData.GetAddedBarGeometry).ToList() : bars;
+            DistributionPath = (AddedBars > 0) ? curvesData.GetDistributionPath() : path;
+            if (GeneratedBars.Count > 0)
+            {
+                UpdateData.SetBars(GeneratedBars);
+            }
+            Bars = GeneratedBars;
 
-            var trimData = new RebarTrimExtendData(run.UpdateData);
-            run.Trimmed = run.Server.TrimExtendCurves(trimData);
-            if (run.Trimmed == true)
+            var trimData = new RebarTrimExtendData(UpdateData);
+            Trimmed = Server.TrimExtendCurves(trimData);
+            if (Trimmed == true)
             {
-                run.Bars = Enumerable.Range(0, trimData.GetNumberOfBars()).Select(trimData.GetCurvesForBar).ToList();
-                run.UpdateData.SetBars(run.Bars);
+                Bars = Enumerable.Range(0, trimData.GetNumberOfBars()).Select(trimData.GetCurvesForBar).ToList();
+                UpdateData.SetBars(Bars);
             }
 
-            var positionData = new RebarHandlePositionData(run.Bars, run.DistributionPath);
-            run.PositionsSet = run.Server.GetHandlesPosition(positionData);
-            run.Positions = positionData.GetPositions();
-            return run;
+            var positionData = new RebarHandlePositionData(Bars, DistributionPath);
+            PositionsSet = Server.GetHandlesPosition(positionData);
+            Positions = positionData.GetPositions();
         }
     }
 }

@@ -18,7 +18,8 @@ namespace HostExample
                 Console.Error.WriteLine("usage: HostExample <scenario file>");
                 return 2;
             }
-            HostRun run = HostRun.Run(Scenario.Load(args[0]));
+            Scenario scenario = Scenario.Load(args[0]);
+            HostRun run = HostRun.Run(scenario);
             Console.WriteLine("server: {0} | {1} | {2}", run.Server.GetName(), run.Server.GetVendorId(), run.Server.GetServerId());
             Console.WriteLine("description: {0}", run.Server.GetDescription());
             foreach (int tag in run.CustomHandles)
@@ -31,7 +32,14 @@ namespace HostExample
                 Console.WriteLine("generate: failed: {0}", run.UpdateData.ErrorMessage ?? "");
                 return 1;
             }
-            Console.WriteLine("generate: ok, {0} bars", run.GeneratedBars.Count);
+            if (scenario.WorkshopOnly)
+            {
+                Console.WriteLine("workshop-only update: ok, {0} bars added, the rebar's {1} bars kept", run.AddedBars, run.GeneratedBars.Count - run.AddedBars);
+            }
+            else
+            {
+                Console.WriteLine((scenario.GivenBars.Count > 0) ? "bars given: {0}" : "generate: ok, {0} bars", run.GeneratedBars.Count);
+            }
             PrintBars(run, run.GeneratedBars, false);
             if (run.DistributionPath != null)
             {

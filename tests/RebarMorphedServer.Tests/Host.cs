@@ -12,9 +12,10 @@ namespace RebarMorphedServer.Tests
     {
         /// <summary>
         /// Runs the scenario as the host does, with the settings file written beside the plug-in
-        /// while it runs; ';' separates lines in both.
+        /// while it runs; ';' separates lines in both. beforeUpdate changes a workshop-only
+        /// scenario before its workshop-only update.
         /// </summary>
-        public static HostRun Run(string scenario, string settings = null, Action<Scenario> change = null)
+        public static HostRun Run(string scenario, string settings = null, Action<Scenario> change = null, Action<Scenario> beforeUpdate = null)
         {
             string file = Path.Combine(AppContext.BaseDirectory, "FreeFormDebugIni.txt");
             try
@@ -25,7 +26,7 @@ namespace RebarMorphedServer.Tests
                 }
                 Scenario parsed = Scenario.Parse(scenario.Replace(";", "\n"));
                 change?.Invoke(parsed);
-                return HostRun.Run(parsed);
+                return HostRun.Run(parsed, beforeUpdate);
             }
             finally
             {

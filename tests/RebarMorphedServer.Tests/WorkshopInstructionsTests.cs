@@ -1,8 +1,7 @@
 using System.Linq;
-using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Structure;
 using HostExample;
 using Xunit;
+using static RebarMorphedServer.Tests.Host;
 
 namespace RebarMorphedServer.Tests
 {
@@ -13,32 +12,21 @@ namespace RebarMorphedServer.Tests
 
         /// <summary>
         /// After a generation, the host reports that only the workshop instructions changed, with
-        /// constraints that would now trim the bars: nothing is regenerated or trimmed.
+        /// a constraint that would now trim the bars: nothing is regenerated or trimmed.
         /// </summary>
         [Theory]
-        [InlineData(Longitudinal, ";target 3 1 xmin -0.5")]
-        [InlineData(Transversal, ";target 7 1 zmin -0.5")]
-        public void OnlyWorkshopInstructionsChangedKeepsTheBars(string scenario, string trimTarget)
+        [InlineData(Longitudinal, 3, "xmin")]
+        [InlineData(Transversal, 7, "zmin")]
+        public void OnlyWorkshopInstructionsChangedKeepsTheBars(string scenario, int trimHandle, string trimFace)
         {
-            HostRun run = HostRun.Run(Scenario.Parse(scenario.Replace(";", "\n")));
+            HostRun run = Run(scenario + ";workshop-only", null, null, changed => changed.Targets.Add(new ScenarioTarget { Tag = trimHandle, ElementId = 1, Face = trimFace, Offset = -0.5 }));
+
             Assert.True(run.Generated);
-            Assert.NotEmpty(run.Bars);
-
-            Scenario changed = Scenario.Parse((scenario + trimTarget + ";workshop-only").Replace(";", "\n"));
-            var updateData = new RebarUpdateCurvesData(changed.Document, changed.CreateConstraints(run.StartHandle, run.EndHandle))
-            {
-                LayoutRule = changed.Layout,
-                BarsNumber = changed.Bars,
-                OnlyWorkshopInstructionsChanged = changed.WorkshopOnly
-            };
-            updateData.SetBars(run.Bars);
-            var curvesData = new RebarCurvesData(updateData);
-            var trimData = new RebarTrimExtendData(updateData);
-
-            Assert.True(run.Server.GenerateCurves(curvesData));
-            Assert.Equal(0, curvesData.GetNumberOfAddedBars());
-            Assert.True(run.Server.TrimExtendCurves(trimData));
-            Assert.Equal(run.Bars.SelectMany(bar => bar), Enumerable.Range(0, trimData.GetNumberOfBars()).SelectMany(trimData.GetCurvesForBar));
+            Assert.Equal(0, run.AddedBars);
+            Assert.NotEmpty(run.GeneratedBars);
+            Assert.True(run.Trimmed);
+            Assert.Equal(run.GeneratedBars.SelectMany(bar => bar), run.Bars.SelectMany(bar => bar));
+            Assert.True(run.PositionsSet);
         }
     }
 }
