@@ -106,7 +106,7 @@ namespace HostExample
             AddedBars = curvesData.GetNumberOfAddedBars();
             GeneratedBars = (AddedBars > 0) ? Enumerable.Range(0, AddedBars).Select(curvesData.GetAddedBarGeometry).ToList() : bars;
             DistributionPath = (AddedBars > 0) ? curvesData.GetDistributionPath() : path;
-            if (GeneratedBars.Count > 0)
+            if (AddedBars > 0)
             {
                 UpdateData.SetBars(GeneratedBars);
             }
