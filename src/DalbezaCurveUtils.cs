@@ -55,10 +55,6 @@ namespace RebarMorphedServer
         /// </summary>
         public static XYZ Evaluate(IList<Curve> curves, double parameter, ref XYZ tangent)
         {
-            if (double.IsNaN(parameter))
-            {
-                parameter = 0.5;
-            }
             parameter = Math.Max(0.0, Math.Min(1.0, parameter));
             double target = curves.Sum(curve => curve.ApproximateLength) * parameter;
             double walked = 0.0;

@@ -320,7 +320,7 @@ namespace RebarMorphedServer
         /// </summary>
         public void ComputeFinalHookNormals(RebarCurveContainer barGeom, IList<DalbezaFace> HostFaces)
         {
-            IList<BarHooks> first = this.calculateHookPlaneNormals(barGeom.BarCurves, HostFaces);
+            IList<BarHooks> first = this.calculateHookPlaneNormals(barGeom.BarCurves, HostFaces) ?? new List<BarHooks>();
             for (int j = 0; j < 2; j++)
             {
                 for (int i = 0; i < first.Count; i++)
@@ -331,9 +331,9 @@ namespace RebarMorphedServer
                     }
                 }
             }
-            // This guard comes after the loop above, which already dereferences first, so a null
-            // list fails before it is reached.
-            if (first.Count == 0)
+            // With no normals now, for want of host faces or bars, those from before trimming are
+            // used; with none then either, the hooks stay as they are.
+            if ((first.Count == 0) && (this.initialHookPlaneNormals != null))
             {
                 first = new List<BarHooks>(this.initialHookPlaneNormals);
             }

@@ -377,13 +377,13 @@ namespace RebarMorphedServer
     {
       l = null;
       XYZ planeIntersection = p1.Normal.CrossProduct(p2.Normal);
-      // Absolute values of the direction vector; their sum below Double.Epsilon means the normals
+      // Absolute values of the direction vector; their sum within the tolerance means the normals
       // are parallel.
       double ax = planeIntersection.X > 0 ? planeIntersection.X : -planeIntersection.X;
       double ay = planeIntersection.Y > 0 ? planeIntersection.Y : -planeIntersection.Y;
       double az = planeIntersection.Z > 0 ? planeIntersection.Z : -planeIntersection.Z;
 
-      if ((ax + ay + az) < Double.Epsilon)
+      if ((ax + ay + az) < DoubleUtils.GetTolerance())
       {
         XYZ locationVector = p2.Origin - p1.Origin;
         double det = p1.Normal.DotProduct(locationVector);

@@ -637,8 +637,8 @@ namespace RebarMorphedServer
                     }
                 }
                 distribPath.Clear();
-                // If neither direction matches exactly, the shorter result is kept. The length of
-                // a direction that was not executed stays 0 and so wins this comparison.
+                // If neither direction matches exactly, the longer result is kept. The length of
+                // a direction whose trim failed stays 0, so it is kept only when both failed.
                 if (reversedLenght < copiedLength)
                 {
                     distribPath = trimOrder[0].Bar;
@@ -818,9 +818,8 @@ namespace RebarMorphedServer
                     for (double i = 0; i < nrOfBars; i++)
                     {
                         // Planes are spaced evenly over the normalized path, so the first lands at
-                        // 0 and the last at 1. A bar count of 1 makes the divisor zero and the
-                        // parameter NaN.
-                        double parameter = (1 * i) / (nrOfBars - 1);
+                        // 0 and the last at 1. A single bar on an open path lies in the middle.
+                        double parameter = (nrOfBars == 1) ? 0.5 : (1 * i) / (nrOfBars - 1);
 
                         XYZ origin1 = new XYZ();
                         XYZ pathNorm1 = new XYZ();
@@ -872,15 +871,16 @@ namespace RebarMorphedServer
                     // Truncated count plus one keeps every gap at least Spacing. For a length of
                     // 1.0 and spacing of 0.3 this gives 4 planes at gaps of about 0.333.
                     int nrOfBars2 = (int)(Math.Abs(actualLength2 / updateData.Spacing)) + 1;
-                    // Here the exact multiple is decremented as well, so the gaps grow past
-                    // Spacing. A length of 0.9 with spacing of 0.3 gives 3 planes at gaps of 0.45.
-                    if (DoubleUtils.AreEqual((nrOfBars2 - 1) * updateData.Spacing, actualLength2))
+                    // An exact multiple that the division truncated one short gets its last bar
+                    // back. A length of 0.9 with spacing of 0.3 gives 4 planes at gaps of 0.3.
+                    if (DoubleUtils.AreEqual(nrOfBars2 * updateData.Spacing, actualLength2))
                     {
-                        nrOfBars2--;
+                        nrOfBars2++;
                     }
                     for (double i = 0; i < nrOfBars2; i++)
                     {
-                        double parameter = (1 * i) / (nrOfBars2 - 1);
+                        // A path shorter than Spacing takes a single bar, in the middle.
+                        double parameter = (nrOfBars2 == 1) ? 0.5 : (1 * i) / (nrOfBars2 - 1);
 
                         XYZ origin1 = new XYZ();
                         XYZ pathNorm1 = new XYZ();
@@ -902,8 +902,9 @@ namespace RebarMorphedServer
                     double length = distribPath.Sum(xx => xx.ApproximateLength);
 
                     // Bars are placed from the path start at steps of Spacing, so the last one
-                    // sits at (n-1)*spacing. The check rejects any path shorter than n*spacing.
-                    if (length < (nrOfBars3 * spacing))
+                    // sits at (n-1)*spacing. The check rejects an open path shorter than that and
+                    // a closed path shorter than n*spacing.
+                    if (length < ((isClosedPath ? nrOfBars3 : nrOfBars3 - 1) * spacing))
                     {
                         strErrorMessage = Properties.Resources.string_incorrect_number_with_spacing;
                         return cuttingPlanez;
@@ -1672,9 +1673,7 @@ namespace RebarMorphedServer
 
             catch
             {
-                // Any exception here still returns true, so the bar keeps whatever segments were
-                // set before it.
-                return true;
+                return false;
             }
         }
 

@@ -44,11 +44,15 @@ target 2 1 ymin 0
 
         [Theory]
         [InlineData("", "FixedNumber", 4, 0.0, new[] { 0, 10 / 3.0, 20 / 3.0, 10 })]
+        [InlineData("", "FixedNumber", 1, 0.0, new[] { 5.0 })]
         [InlineData("Triangulation 0", "FixedNumber", 4, 0.0, new[] { 0, 10 / 3.0, 20 / 3.0, 10 })]
         [InlineData("", "Single", 1, 0.0, new[] { 5.0 })]
         [InlineData("", "MaximumSpacing", 1, 3.0, new[] { 0, 2.5, 5, 7.5, 10 })]
         [InlineData("", "MinimumClearSpacing", 1, 3.0, new[] { 0, 10 / 3.0, 20 / 3.0, 10 })]
+        [InlineData("", "MinimumClearSpacing", 1, 2.0, new[] { 0.0, 2, 4, 6, 8, 10 })]
+        [InlineData("", "MinimumClearSpacing", 1, 20.0, new[] { 5.0 })]
         [InlineData("", "NumberWithSpacing", 3, 3.0, new[] { 0.0, 3, 6 })]
+        [InlineData("", "NumberWithSpacing", 4, 3.0, new[] { 0.0, 3, 6, 9 })]
         [InlineData("Triangulation 0", "NumberWithSpacing", 3, 3.0, new[] { 4.0, 7, 10 })]
         public void PlanesAcrossThePathFollowTheLayoutRule(string settings, string layout, int bars, double spacing, double[] stations)
         {
@@ -161,7 +165,7 @@ target 2 1 ymin 0
         [InlineData("target 0 1 zmax -0.1\ntarget 1 1 zmin 0\ntarget 2 1 ymin 0\ntarget 5 3 side1 0\n", "string_orientation_face_not_planar")]
         [InlineData("target 0 1 zmax -0.1\ntarget 1 1 zmin 0\ntarget 2 1 ymin 0\ntarget 5 1 xmin 0\ntarget 5 1 xmax 0\n", "string_MultipleOrientationFacesOrNotPlanar")]
         [InlineData("target 0 1 zmax -0.1\ntarget 1 1 zmin 0\ntarget 2 1 ymin 0\ntarget 5 1 ymax 0\n", "string_bar_planes_too_close")]
-        [InlineData("target 0 1 zmax -0.1\ntarget 1 1 zmin 0\ntarget 2 1 ymin 0\nlayout NumberWithSpacing\nbars 4\nspacing 3\n", "string_incorrect_number_with_spacing")]
+        [InlineData("target 0 1 zmax -0.1\ntarget 1 1 zmin 0\ntarget 2 1 ymin 0\nlayout NumberWithSpacing\nbars 5\nspacing 3\n", "string_incorrect_number_with_spacing")]
         [InlineData("target 0 1 zmax -0.1\ntarget 1 1 zmin 0\ntarget 2 1 ymin 0\nlayout MaximumSpacing\nspacing 0.005\n", "string_too_many_bars")]
         public void FailuresSayWhy(string targets, string message)
         {
