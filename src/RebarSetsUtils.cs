@@ -102,14 +102,14 @@ namespace RebarMorphedServer
                 case RebarLayoutRule.MinimumClearSpacing:
                     // No gap on the shortest isoline is narrower than the spacing.
                     count = (int)Math.Abs(shortest / spacing) + 1;
-                    if (DoubleUtils.AreEqual((count - 1) * spacing, shortest))
+                    if (DoubleUtils.AreEqual(count * spacing, shortest))
                     {
-                        count--;
+                        count++;
                     }
                     break;
 
                 case RebarLayoutRule.NumberWithSpacing:
-                    if (shortest < count * spacing)
+                    if (shortest < (count - 1) * spacing)
                     {
                         updateData.ErrorMessage = Resources.string_incorrect_number_with_spacing;
                         return false;

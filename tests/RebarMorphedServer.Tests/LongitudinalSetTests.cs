@@ -21,8 +21,9 @@ namespace RebarMorphedServer.Tests
         [InlineData("layout MaximumSpacing;spacing 1", null, new[] { 0.1, 1.0667, 2.0333, 3.0, 3.9667, 4.9333, 5.9 })]
         [InlineData("layout MaximumSpacing;spacing 1.45", null, new[] { 0.1, 1.55, 3.0, 4.45, 5.9 })]
         [InlineData("layout MinimumClearSpacing;spacing 1", null, new[] { 0.1, 1.26, 2.42, 3.58, 4.74, 5.9 })]
-        [InlineData("layout MinimumClearSpacing;spacing 1.45", null, new[] { 0.1, 2.0333, 3.9667, 5.9 })]
+        [InlineData("layout MinimumClearSpacing;spacing 1.45", null, new[] { 0.1, 1.55, 3.0, 4.45, 5.9 })]
         [InlineData("layout NumberWithSpacing;bars 3;spacing 1.5", null, new[] { 0.1, 1.6, 3.1 })]
+        [InlineData("layout NumberWithSpacing;bars 5;spacing 1.4", null, new[] { 0.1, 1.5, 2.9, 4.3, 5.7 })]
         public void LayoutRulesGiveParallelBarsOnTheTop(string layout, string settings, double[] ys)
         {
             HostRun run = Run(Slab + "target 2 1 ymax -0.1;" + layout, settings);
