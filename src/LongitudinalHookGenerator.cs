@@ -26,10 +26,10 @@ namespace RebarMorphedServer
                 int numberOfTargets = constraint.NumberOfTargets;
                 for (int i = 0; i < numberOfTargets; i++)
                 {
-                    double num3;
-                    if (ConstraintsUtils.getOffsetFromConstraintAtTarget(barGeom.CurvesData, constraint, i, out num3) && (Math.Abs(num3) > Math.Abs(this.HostOffset)))
+                    double offset;
+                    if (ConstraintsUtils.getOffsetFromConstraintAtTarget(barGeom.CurvesData, constraint, i, out offset) && (Math.Abs(offset) > Math.Abs(this.HostOffset)))
                     {
-                        this.HostOffset = num3;
+                        this.HostOffset = offset;
                     }
                 }
             }
@@ -54,7 +54,7 @@ namespace RebarMorphedServer
             {
                 if (info.Bar.Count != 0)
                 {
-                    XYZ xyz = null;
+                    XYZ lineDirection = null;
                     Plane plane = null;
                     if (info.Bar.Count > 1)
                     {
@@ -77,105 +77,105 @@ namespace RebarMorphedServer
                             Line line = info.Bar.ElementAt<Curve>(0) as Line;
                             if (line != null)
                             {
-                                xyz = line.Direction;
+                                lineDirection = line.Direction;
                             }
                         }
                     }
                     // hookPlaneNormals is indexed by the bar's position in barGeometry. Both lists
                     // must have the same length and order.
-                    XYZ hook = hookPlaneNormals[barGeometry.IndexOf(info)].GetHook(0);
-                    XYZ normal = hookPlaneNormals[barGeometry.IndexOf(info)].GetHook(1);
-                    if ((hook != null) && (normal != null))
+                    XYZ startHook = hookPlaneNormals[barGeometry.IndexOf(info)].GetHook(0);
+                    XYZ endHook = hookPlaneNormals[barGeometry.IndexOf(info)].GetHook(1);
+                    if ((startHook != null) && (endHook != null))
                     {
-                        double x = 0.0;
-                        double num2 = DebugModes.GetHookPlaneNormalTolerance();
+                        double angle = 0.0;
+                        double tolerance = DebugModes.GetHookPlaneNormalTolerance();
                         if (plane == null)
                         {
-                            if (xyz == null)
+                            if (lineDirection == null)
                             {
                                 continue;
                             }
-                            x = hook.AngleOnPlaneTo(normal, xyz);
+                            angle = startHook.AngleOnPlaneTo(endHook, lineDirection);
                         }
                         else
                         {
-                            int num4 = this.vecsAreParallel(hook, plane.Normal);
-                            if (num4 == 0)
+                            int parallel = this.vecsAreParallel(startHook, plane.Normal);
+                            if (parallel == 0)
                             {
-                                x = hook.AngleOnPlaneTo(plane.Normal, hook.CrossProduct(plane.Normal).Normalize());
+                                angle = startHook.AngleOnPlaneTo(plane.Normal, startHook.CrossProduct(plane.Normal).Normalize());
                             }
                             else
                             {
-                                x = (num4 == 1) ? 0.0 : 3.1415926535897931;
+                                angle = (parallel == 1) ? 0.0 : Math.PI;
                             }
                         }
                         // Angles within the tolerance of 2π are wrapped to near zero, so, with a
                         // 0.1 tolerance, 6.25 rad is treated as a small angle.
-                        if (DoubleUtils.IsLessOrAlmostEqual((6.2831853071795862 - x) - num2, 0.0, 1E-09))
+                        if (DoubleUtils.IsLessOrAlmostEqual((Math.Tau - angle) - tolerance, 0.0, 1E-09))
                         {
-                            x -= 6.2831853071795862;
+                            angle -= Math.Tau;
                         }
-                        bool flag = DoubleUtils.IsLessOrAlmostEqual(x - num2, 0.0, 1E-09);
-                        bool flag2 = DoubleUtils.IsLessOrAlmostEqual(x, 3.1415926535897931 + num2, 1E-09) && !DoubleUtils.IsLessThan(x, 3.1415926535897931 - num2, 1E-09);
-                        if (flag || flag2)
+                        bool nearNormal = DoubleUtils.IsLessOrAlmostEqual(angle - tolerance, 0.0, 1E-09);
+                        bool nearReversed = DoubleUtils.IsLessOrAlmostEqual(angle, Math.PI + tolerance, 1E-09) && !DoubleUtils.IsLessThan(angle, Math.PI - tolerance, 1E-09);
+                        if (nearNormal || nearReversed)
                         {
                             if (plane != null)
                             {
-                                XYZ normal2;
-                                if (flag2)
+                                XYZ snapped;
+                                if (nearReversed)
                                 {
-                                    normal2 = -plane.Normal;
+                                    snapped = -plane.Normal;
                                 }
                                 else
                                 {
-                                    normal2 = plane.Normal;
+                                    snapped = plane.Normal;
                                 }
-                                hookPlaneNormals[barGeometry.IndexOf(info)].SetHook(normal2, 0);
-                                int num5 = this.vecsAreParallel(normal, plane.Normal);
-                                if (num5 == 0)
+                                hookPlaneNormals[barGeometry.IndexOf(info)].SetHook(snapped, 0);
+                                int parallel = this.vecsAreParallel(endHook, plane.Normal);
+                                if (parallel == 0)
                                 {
-                                    x = normal.AngleOnPlaneTo(plane.Normal, normal.CrossProduct(plane.Normal).Normalize());
+                                    angle = endHook.AngleOnPlaneTo(plane.Normal, endHook.CrossProduct(plane.Normal).Normalize());
                                 }
-                                else if (num5 == 1)
+                                else if (parallel == 1)
                                 {
-                                    x = 0.0;
+                                    angle = 0.0;
                                 }
                                 else
                                 {
-                                    x = 3.1415926535897931;
+                                    angle = Math.PI;
                                 }
-                                // This wraps to 2π minus x, while the start-hook branch subtracts
-                                // 2π, so the two branches end with opposite signs for x.
-                                if (DoubleUtils.IsLessOrAlmostEqual((6.2831853071795862 - x) - num2, 0.0, 1E-09))
+                                // This wraps to 2π minus the angle, while the start-hook branch
+                                // subtracts 2π, so the two branches end with opposite signs.
+                                if (DoubleUtils.IsLessOrAlmostEqual((Math.Tau - angle) - tolerance, 0.0, 1E-09))
                                 {
-                                    x = 6.2831853071795862 - x;
+                                    angle = Math.Tau - angle;
                                 }
-                                flag = DoubleUtils.IsLessOrAlmostEqual(x - num2, 0.0, 1E-09);
-                                flag2 = DoubleUtils.IsLessOrAlmostEqual(x, 3.1415926535897931 + num2, 1E-09) && !DoubleUtils.IsLessThan(x, 3.1415926535897931 - num2, 1E-09);
-                                if (flag || flag2)
+                                nearNormal = DoubleUtils.IsLessOrAlmostEqual(angle - tolerance, 0.0, 1E-09);
+                                nearReversed = DoubleUtils.IsLessOrAlmostEqual(angle, Math.PI + tolerance, 1E-09) && !DoubleUtils.IsLessThan(angle, Math.PI - tolerance, 1E-09);
+                                if (nearNormal || nearReversed)
                                 {
-                                    if (flag2)
+                                    if (nearReversed)
                                     {
-                                        normal2 = -plane.Normal;
+                                        snapped = -plane.Normal;
                                     }
                                     else
                                     {
-                                        normal2 = plane.Normal;
+                                        snapped = plane.Normal;
                                     }
-                                    hookPlaneNormals[barGeometry.IndexOf(info)].SetHook(normal2, 1);
+                                    hookPlaneNormals[barGeometry.IndexOf(info)].SetHook(snapped, 1);
                                 }
                             }
                             else
                             {
-                                // The start normal rotates by +x/2 and the end normal by -x/2
-                                // about the line, so they meet at the bisector.
-                                double d = x / 2.0;
-                                Transform transform = Transform.CreateRotation(xyz, d);
-                                hook = transform.OfVector(hook);
+                                // The start normal rotates by +angle/2 and the end normal by
+                                // -angle/2 about the line, so they meet at the bisector.
+                                double halfAngle = angle / 2.0;
+                                Transform transform = Transform.CreateRotation(lineDirection, halfAngle);
+                                startHook = transform.OfVector(startHook);
                                 transform = transform.Inverse;
-                                normal = transform.OfVector(normal);
-                                hookPlaneNormals[barGeometry.IndexOf(info)].SetHook(hook, 0);
-                                hookPlaneNormals[barGeometry.IndexOf(info)].SetHook(normal, 1);
+                                endHook = transform.OfVector(endHook);
+                                hookPlaneNormals[barGeometry.IndexOf(info)].SetHook(startHook, 0);
+                                hookPlaneNormals[barGeometry.IndexOf(info)].SetHook(endHook, 1);
                             }
                         }
                     }
@@ -200,73 +200,73 @@ namespace RebarMorphedServer
             for (int i = 0; i < 2; i++)
             {
                 int index = -1;
-                int num2 = -1;
+                int gapStart = -1;
                 for (int j = 0; j < BarCurves.Count; j++)
                 {
                     BarHooks hooks = (i == 0) ? new BarHooks() : list[j];
-                    XYZ end = null;
+                    XYZ normal = null;
                     Curve c = (i == 0) ? BarCurves[j].Bar.First<Curve>() : BarCurves[j].Bar.Last<Curve>();
                     XYZ endPoint = c.GetEndPoint(i);
                     // The derivative parameter is normalized, so 0 is the start and 1 is the end,
                     // matching the pass index i.
-                    XYZ tangentTrf = c.ComputeDerivatives((double) i, true).BasisX.Normalize();
+                    XYZ tangentTrf = c.ComputeDerivatives(i, true).BasisX.Normalize();
                     double distance = double.MaxValue;
                     foreach (DalbezaFace face in reinfFaces)
                     {
-                        double num5 = double.MaxValue;
-                        XYZ item = computeHookDirection(endPoint, face, tangentTrf, out num5);
+                        double faceDistance = double.MaxValue;
+                        XYZ direction = computeHookDirection(endPoint, face, tangentTrf, out faceDistance);
                         // A face is accepted only when its distance equals |HostOffset| within the
                         // face's cover distance, and when the result is not parallel to the bar
                         // tangent. When several faces qualify, the last one wins.
-                        if (((item != null) && DoubleUtils.AreEqual(num5, Math.Abs(this.HostOffset), face.CoverDistance)) && (!DoubleUtils.AreEqual(tangentTrf.AngleTo(item), 3.1415926535897931, 1E-09) && !DoubleUtils.AreEqual(tangentTrf.AngleTo(item), 0.0, 1E-09)))
+                        if (((direction != null) && DoubleUtils.AreEqual(faceDistance, Math.Abs(this.HostOffset), face.CoverDistance)) && (!DoubleUtils.AreEqual(tangentTrf.AngleTo(direction), Math.PI, 1E-09) && !DoubleUtils.AreEqual(tangentTrf.AngleTo(direction), 0.0, 1E-09)))
                         {
-                            end = item.Normalize();
-                            distance = num5;
+                            normal = direction.Normalize();
+                            distance = faceDistance;
                         }
                     }
-                    if (end == null)
+                    if (normal == null)
                     {
-                        end = CurveUtils.findHookAlongBar(BarCurves[j].Bar, reinfFaces, i, this.HostOffset);
+                        normal = CurveUtils.findHookAlongBar(BarCurves[j].Bar, reinfFaces, i, this.HostOffset);
                     }
-                    if ((end != null) && !end.IsZeroLength())
+                    if ((normal != null) && !normal.IsZeroLength())
                     {
-                        hooks.SetHook(end, i);
-                        if (num2 != -1)
+                        hooks.SetHook(normal, i);
+                        if (gapStart != -1)
                         {
                             if (index == -1)
                             {
-                                while (num2 < j)
+                                while (gapStart < j)
                                 {
-                                    list[num2].SetHook(end, i);
-                                    num2++;
+                                    list[gapStart].SetHook(normal, i);
+                                    gapStart++;
                                 }
                             }
                             else
                             {
                                 // Example: with a gap from bar 2 to bar 5 before the found bar j =
-                                // 6, num6 is 2. Bars 2 and 3 take the earlier normal, and bars 4
+                                // 6, half is 2. Bars 2 and 3 take the earlier normal, and bars 4
                                 // and 5 take the new one.
-                                int num6 = (j - num2) / 2;
-                                while (num2 < j)
+                                int half = (j - gapStart) / 2;
+                                while (gapStart < j)
                                 {
-                                    if ((j - num2) > num6)
+                                    if ((j - gapStart) > half)
                                     {
-                                        list[num2].SetHook(list[index].GetHook(i), i);
+                                        list[gapStart].SetHook(list[index].GetHook(i), i);
                                     }
                                     else
                                     {
-                                        list[num2].SetHook(end, i);
+                                        list[gapStart].SetHook(normal, i);
                                     }
-                                    num2++;
+                                    gapStart++;
                                 }
                             }
-                            num2 = -1;
+                            gapStart = -1;
                         }
                         index = j;
                     }
-                    else if (num2 == -1)
+                    else if (gapStart == -1)
                     {
-                        num2 = j;
+                        gapStart = j;
                     }
                     if (i == 0)
                     {
@@ -351,20 +351,20 @@ namespace RebarMorphedServer
         /// </summary>
         private int vecsAreParallel(XYZ a, XYZ b)
         {
-            double num2;
-            double num3;
-            double num4 = DoubleUtils.GetTolerance() * DoubleUtils.GetTolerance();
-            if (((num2 = a.DotProduct(a)) < num4) || ((num3 = b.DotProduct(b)) < num4))
+            double aSquared;
+            double bSquared;
+            double toleranceSquared = DoubleUtils.GetTolerance() * DoubleUtils.GetTolerance();
+            if (((aSquared = a.DotProduct(a)) < toleranceSquared) || ((bSquared = b.DotProduct(b)) < toleranceSquared))
             {
                 return 0;
             }
-            double num5 = a.DotProduct(b);
-            double num6 = (num5 / num2) * (num5 / num3);
-            if (num6 < (1.0 - (DoubleUtils.GetRevitAngleEps() * DoubleUtils.GetRevitAngleEps())))
+            double dot = a.DotProduct(b);
+            double cosineSquared = (dot / aSquared) * (dot / bSquared);
+            if (cosineSquared < (1.0 - (DoubleUtils.GetRevitAngleEps() * DoubleUtils.GetRevitAngleEps())))
             {
                 return 0;
             }
-            if (!(num5 > 0.0))
+            if (!(dot > 0.0))
             {
                 return -1;
             }
