@@ -10,18 +10,18 @@ namespace RebarMorphedServer
         {
             // The file value is in degrees and is turned into its cosine, so callers compare
             // against a cosine, not an angle. For example, 40 becomes about 0.766.
-            if (LoadValue("ConvexFacesTolerance", out double num))
+            if (LoadValue("ConvexFacesTolerance", out double degrees))
             {
-                return Math.Cos((num * 3.1415926535897931) / 180.0);
+                return Math.Cos((degrees * Math.PI) / 180.0);
             }
             return DoubleUtils.Cos40Degree();
         }
 
         public static double GetCoplanarityTolerance()
         {
-            if (LoadValue("CoplanarityTolerance", out double num))
+            if (LoadValue("CoplanarityTolerance", out double degrees))
             {
-                return Math.Cos((num * 3.1415926535897931) / 180.0);
+                return Math.Cos((degrees * Math.PI) / 180.0);
             }
             return DoubleUtils.Cos40Degree();
         }
@@ -30,60 +30,56 @@ namespace RebarMorphedServer
         {
             // Unlike the two cosine tolerances above, this value is returned exactly as read from
             // the file, with no degree conversion.
-            string str = "ExtendAngleTol";
-            if (LoadValue(str, out double num))
+            if (LoadValue("ExtendAngleTol", out double value))
             {
-                return num;
+                return value;
             }
             return DoubleUtils.GetExtendAngleLimit();
         }
 
         public static double GetHookPlaneNormalTolerance()
         {
-            string str = "HookPlaneNormalTolerance";
-            if (LoadValue(str, out double num))
+            if (LoadValue("HookPlaneNormalTolerance", out double value))
             {
-                return num;
+                return value;
             }
             return DoubleUtils.GetToleranceBetweenHookPlaneNormals();
         }
 
         public static int GetIsolineNumber()
         {
-            string str = "Isolines";
-            if (LoadValue(str, out double num))
+            if (LoadValue("Isolines", out double value))
             {
                 // A fractional value in the file is truncated toward zero, so 7.9 gives 7
                 // isolines.
-                return (int) num;
+                return (int) value;
             }
             return DoubleUtils.GetNumberOfIsolines();
         }
 
         public static double GetSameStartEndPointIsolineTolerance()
         {
-            if (LoadValue("SameStartEndPointIsolineTolerance", out double num))
+            if (LoadValue("SameStartEndPointIsolineTolerance", out double value))
             {
-                return num;
+                return value;
             }
             return DoubleUtils.GetSameStartEndPointIsolineTolerance();
         }
 
         public static double GetSamplePointsTolerance()
         {
-            if (LoadValue("SamplePointsTolerance", out double num))
+            if (LoadValue("SamplePointsTolerance", out double value))
             {
-                return num;
+                return value;
             }
             return DoubleUtils.GetSamplePointsTolerance();
         }
 
         public static double GetToleranceBetweenTangentFaces()
         {
-            string str = "TangentFacesAngle";
-            if (LoadValue(str, out double num))
+            if (LoadValue("TangentFacesAngle", out double value))
             {
-                return num;
+                return value;
             }
             return DoubleUtils.GetToleranceBetweenTangentFaces();
         }
@@ -95,7 +91,7 @@ namespace RebarMorphedServer
         /// unless a matching line has a "0". With it true, a flag is on only if a matching line has
         /// a "1" and no "0". A missing file or a read error gives the default.
         /// </summary>
-        public static bool isEnabled(string str, bool onlyIfIsFoundInFile = false)
+        public static bool isEnabled(string key, bool onlyIfIsFoundInFile = false)
         {
             try
             {
@@ -104,16 +100,16 @@ namespace RebarMorphedServer
                     return !onlyIfIsFoundInFile;
                 }
                 // The file lives next to the calling assembly, not next to this class's assembly.
-                string[] strArray = File.ReadAllLines(Path.Combine(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location), "FreeFormDebugIni.txt"));
-                for (int i = 0; i < strArray.Length; i++)
+                string[] lines = File.ReadAllLines(Path.Combine(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location), "FreeFormDebugIni.txt"));
+                for (int i = 0; i < lines.Length; i++)
                 {
-                    if (strArray[i].ToLower().Contains(str.ToLower()))
+                    if (lines[i].ToLower().Contains(key.ToLower()))
                     {
-                        if (strArray[i].ToLower().Contains("0"))
+                        if (lines[i].ToLower().Contains("0"))
                         {
                             return false;
                         }
-                        if (onlyIfIsFoundInFile && strArray[i].ToLower().Contains("1"))
+                        if (onlyIfIsFoundInFile && lines[i].ToLower().Contains("1"))
                         {
                             return true;
                         }
@@ -146,25 +142,25 @@ namespace RebarMorphedServer
             return isEnabled("Triangulation", false);
         }
 
-        public static bool LoadValue(string str, out double value)
+        public static bool LoadValue(string key, out double value)
         {
             value = 0.0;
             try
             {
-                string str2 = Path.Combine(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location), "FreeFormDebugIni.txt");
-                if (!File.Exists(str2))
+                string path = Path.Combine(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location), "FreeFormDebugIni.txt");
+                if (!File.Exists(path))
                 {
                     return false;
                 }
-                foreach (string str3 in File.ReadAllLines(str2))
+                foreach (string line in File.ReadAllLines(path))
                 {
-                    if (str3.ToLower().Contains(str.ToLower()))
+                    if (line.ToLower().Contains(key.ToLower()))
                     {
                         // A failed parse still returns true, leaving value at 0.0, so a key that
                         // is present but malformed overrides the default with zero. The substring
                         // starts after the key's length from the start of the line, so the key
                         // must begin the line.
-                        double.TryParse(str3.Substring(str.Length).Trim(), out value);
+                        double.TryParse(line.Substring(key.Length).Trim(), out value);
                         return true;
                     }
                 }
@@ -178,10 +174,9 @@ namespace RebarMorphedServer
 
         public static bool MultithreadedMorphedServer()
         {
-            string str = "MultithreadedMorphedServer";
             // This flag defaults to off, so the multithreaded path needs an explicit "1" in the
             // file.
-            return isEnabled(str, true);
+            return isEnabled("MultithreadedMorphedServer", true);
         }
 
         public static bool shouldCloseLoops()
