@@ -192,36 +192,35 @@ namespace RebarMorphedServer
                 BarHandle customHandleTag = (BarHandle) constraint.GetCustomHandleTag();
                 for (int i = 0; i < numberOfTargets; i++)
                 {
-                    DalbezaFace item = new DalbezaFace(constraint, i);
-                    double num4;
-                    if (!ConstraintsUtils.getOffsetFromConstraintAtTarget(rebarUpdateCurvesData, constraint, i, out num4))
+                    DalbezaFace face = new DalbezaFace(constraint, i);
+                    double offset;
+                    if (!ConstraintsUtils.getOffsetFromConstraintAtTarget(rebarUpdateCurvesData, constraint, i, out offset))
                     {
                         return false;
                     }
-                    BarHandle handle2 = customHandleTag;
-                    if (handle2 == BarHandle.ReinforcedHandle)
+                    if (customHandleTag == BarHandle.ReinforcedHandle)
                     {
-                        if (Math.Abs(num4) > Math.Abs(HostFace.Offset))
+                        if (Math.Abs(offset) > Math.Abs(HostFace.Offset))
                         {
-                            HostFace.Offset = num4;
+                            HostFace.Offset = offset;
                         }
-                        HostFace.Faces.Add(item);
+                        HostFace.Faces.Add(face);
                     }
-                    else if (handle2 == BarHandle.AlignedHandleStart)
+                    else if (customHandleTag == BarHandle.AlignedHandleStart)
                     {
-                        if (Math.Abs(num4) > Math.Abs(StartFace.Offset))
+                        if (Math.Abs(offset) > Math.Abs(StartFace.Offset))
                         {
-                            StartFace.Offset = num4;
+                            StartFace.Offset = offset;
                         }
-                        StartFace.Faces.Add(item);
+                        StartFace.Faces.Add(face);
                     }
-                    else if (handle2 == BarHandle.AlignedHandleEnd)
+                    else if (customHandleTag == BarHandle.AlignedHandleEnd)
                     {
-                        if (Math.Abs(num4) > Math.Abs(EndFace.Offset))
+                        if (Math.Abs(offset) > Math.Abs(EndFace.Offset))
                         {
-                            EndFace.Offset = num4;
+                            EndFace.Offset = offset;
                         }
-                        EndFace.Faces.Add(item);
+                        EndFace.Faces.Add(face);
                     }
                 }
             }
@@ -257,7 +256,6 @@ namespace RebarMorphedServer
             {
                 return this.ProcessSingleRebar(data, HostFace, StartFace);
             }
-            Document document = data.GetRebarUpdateCurvesData().GetDocument();
             List<IntersectionInfo> source = ConstraintsUtils.GetOffsettedIntersectionBetweenFaces(data, HostFace, StartFace);
             if ((source == null) || (source.Count == 0))
             {
@@ -329,11 +327,10 @@ namespace RebarMorphedServer
                 {
                     return true;
                 }
-                RebarUpdateCurvesData rebarUpdateCurvesData = Data.GetRebarUpdateCurvesData();
                 DoubleUtils.SetShortCurveLenghtTollerance(Data.GetRebarUpdateCurvesData().GetDocument().Application.ShortCurveTolerance);
-                List<int> l = new List<int> { 0 };
+                List<int> barIndexes = new List<int> { 0 };
                 RebarCurveContainer barGeom = new RebarCurveContainer(Data);
-                RebarConstraintFinder finder = new RebarConstraintFinder(Data, barGeom, l, false);
+                RebarConstraintFinder finder = new RebarConstraintFinder(Data, barGeom, barIndexes, false);
                 // The previous first bar, if any, decides whether the curve direction is flipped
                 // for a mirrored bar.
                 IList<Curve> oldBars = (this.OldBar == null) ? null : this.OldBar[0];
