@@ -148,15 +148,13 @@ namespace RebarMorphedServer.ThreadUtils
         {
             ComputeControlPointsTaskResult ret = new ComputeControlPointsTaskResult();
 
-            // The copy keeps the boxed task state as a local value.
-            int localIndex = +index;
-            ret.index = localIndex;
-            ret.startControlPoints = PointOnBar.TesselateIntersection(itcData.StartRebarCurves[localIndex], isolineNB);
-            ret.endControlPoints = PointOnBar.TesselateIntersection(itcData.EndRebarCurves[localIndex], isolineNB);
+            ret.index = index;
+            ret.startControlPoints = PointOnBar.TesselateIntersection(itcData.StartRebarCurves[index], isolineNB);
+            ret.endControlPoints = PointOnBar.TesselateIntersection(itcData.EndRebarCurves[index], isolineNB);
             ret.originatingEdge = GetCorespondingEdgeForIntersectionCurve(
                 itcData.UtilitiesInstance,
-                itcData.StartRebarCurves[localIndex].FirstFace,
-                itcData.StartRebarCurves[localIndex].OriginalIntersectionTrf
+                itcData.StartRebarCurves[index].FirstFace,
+                itcData.StartRebarCurves[index].OriginalIntersectionTrf
             );
 
             return ret;

@@ -24,9 +24,8 @@ namespace RebarMorphedServer.ThreadUtils
                 , index);
       }
 
-      System.Threading.Tasks.Task[] tasksArray = tasks;
       //Esperamos a que todas terminen para añadir los resultados.
-      System.Threading.Tasks.Task.WaitAll(tasksArray);
+      System.Threading.Tasks.Task.WaitAll(tasks);
 
       // Results are read in task order, so BarGeometries[i] is always bar i, whatever order the
       // tasks finish in.

@@ -6,17 +6,17 @@ namespace RebarMorphedServer.ThreadUtils
     {
         public override void Execute(ref ThreadedComputationData data)
         {
-            MorphedBarThreadedComputationData casted =
+            MorphedBarThreadedComputationData mbtcData =
                 data as MorphedBarThreadedComputationData;
 
-            if (casted == null)
+            if (mbtcData == null)
                 return;
 
             // Bars are appended in index order, so BarGeometries position matches bar index.
-            for (int i = 0; i < casted.NumberOfbars; i++)
+            for (int i = 0; i < mbtcData.NumberOfbars; i++)
             {
-                casted.BarGeometries.Add(
-                    ComputeBarAtIndex(casted, i)
+                mbtcData.BarGeometries.Add(
+                    ComputeBarAtIndex(mbtcData, i)
                 );
             }
         }
