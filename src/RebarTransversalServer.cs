@@ -221,7 +221,6 @@ namespace RebarMorphedServer
                     TrimExtendUtils.ExecuteTrimExtend(container, constraintFinder);
                 }
 
-                // NEW SECTION FOR SEPARATE HOOK NORMAL HANDLING
                 RebarUpdateCurvesData updateData = data.GetRebarUpdateCurvesData();
                 for (int barIdx = 0; barIdx < updateData.GetNumberOfBars(); barIdx++)
                 {
@@ -725,9 +724,8 @@ namespace RebarMorphedServer
                 {
                     double parameter = (i / pathLength);
 
-                    XYZ origin = new XYZ();
                     XYZ pathNorm = new XYZ();
-                    origin = DalbezaCurveUtils.Evaluate(distribPath, parameter, ref pathNorm);
+                    XYZ origin = DalbezaCurveUtils.Evaluate(distribPath, parameter, ref pathNorm);
 
                     Plane cuttingPlane = Plane.CreateByNormalAndOrigin(((orientation != null) ? orientation : pathNorm), origin);
                     if (isPlaneIntersectingFaces(hostFaces, cuttingPlane, updateData.GetDocument()))
@@ -757,9 +755,8 @@ namespace RebarMorphedServer
                 {
                     double parameter = (i / pathLength);
 
-                    XYZ origin = new XYZ();
                     XYZ pathNorm = new XYZ();
-                    origin = DalbezaCurveUtils.Evaluate(distribPath, parameter, ref pathNorm);
+                    XYZ origin = DalbezaCurveUtils.Evaluate(distribPath, parameter, ref pathNorm);
 
                     Plane cuttingPlane = Plane.CreateByNormalAndOrigin(((orientation != null) ? orientation : pathNorm), origin);
                     if (isPlaneIntersectingFaces(hostFaces, cuttingPlane, updateData.GetDocument()))
@@ -799,9 +796,8 @@ namespace RebarMorphedServer
             switch (layoutRule)
             {
                 case RebarLayoutRule.Single:
-                    XYZ origin = new XYZ();
                     XYZ pathNorm = new XYZ();
-                    origin = DalbezaCurveUtils.Evaluate(distribPath, 0.5, ref pathNorm);
+                    XYZ origin = DalbezaCurveUtils.Evaluate(distribPath, 0.5, ref pathNorm);
                     cuttingPlanez.Add(Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(ComputePlaneNormal(pathNorm, orientation), origin));
                     break;
 
@@ -819,11 +815,10 @@ namespace RebarMorphedServer
                     {
                         // Planes are spaced evenly over the normalized path, so the first lands at
                         // 0 and the last at 1. A single bar on an open path lies in the middle.
-                        double parameter = (nrOfBars == 1) ? 0.5 : (1 * i) / (nrOfBars - 1);
+                        double parameter = (nrOfBars == 1) ? 0.5 : i / (nrOfBars - 1);
 
-                        XYZ origin1 = new XYZ();
                         XYZ pathNorm1 = new XYZ();
-                        origin1 = DalbezaCurveUtils.Evaluate(distribPath, parameter, ref pathNorm1);
+                        XYZ origin1 = DalbezaCurveUtils.Evaluate(distribPath, parameter, ref pathNorm1);
                         cuttingPlanez.Add(Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(ComputePlaneNormal(pathNorm1, orientation), origin1));
                     }
                     if (isClosedPath)
@@ -849,11 +844,10 @@ namespace RebarMorphedServer
 
                     for (double i = 0; i < nrOfBars1; i++)
                     {
-                        double parameter = (1 * i) / (nrOfBars1 - 1);
+                        double parameter = i / (nrOfBars1 - 1);
 
-                        XYZ origin1 = new XYZ();
                         XYZ pathNorm1 = new XYZ();
-                        origin1 = DalbezaCurveUtils.Evaluate(distribPath, parameter, ref pathNorm1);
+                        XYZ origin1 = DalbezaCurveUtils.Evaluate(distribPath, parameter, ref pathNorm1);
 
                         cuttingPlanez.Add(Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(ComputePlaneNormal(pathNorm1, orientation), origin1));
                     }
@@ -880,11 +874,10 @@ namespace RebarMorphedServer
                     for (double i = 0; i < nrOfBars2; i++)
                     {
                         // A path shorter than Spacing takes a single bar, in the middle.
-                        double parameter = (nrOfBars2 == 1) ? 0.5 : (1 * i) / (nrOfBars2 - 1);
+                        double parameter = (nrOfBars2 == 1) ? 0.5 : i / (nrOfBars2 - 1);
 
-                        XYZ origin1 = new XYZ();
                         XYZ pathNorm1 = new XYZ();
-                        origin1 = DalbezaCurveUtils.Evaluate(distribPath, parameter, ref pathNorm1);
+                        XYZ origin1 = DalbezaCurveUtils.Evaluate(distribPath, parameter, ref pathNorm1);
                         cuttingPlanez.Add(Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(ComputePlaneNormal(pathNorm1, orientation), origin1));
                     }
 
@@ -919,12 +912,11 @@ namespace RebarMorphedServer
 
                     for (int i = 0; i < nrOfBars3; i++)
                     {
-                        double actualLenght = 1.0 * i * spacing;
+                        double actualLenght = i * spacing;
                         double parameter = actualLenght / length;
 
-                        XYZ origin1 = new XYZ();
                         XYZ pathNorm1 = new XYZ();
-                        origin1 = DalbezaCurveUtils.Evaluate(distribPath, parameter, ref pathNorm1);
+                        XYZ origin1 = DalbezaCurveUtils.Evaluate(distribPath, parameter, ref pathNorm1);
                         cuttingPlanez.Add(Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(ComputePlaneNormal(pathNorm1, orientation), origin1));
                     }
 
@@ -980,8 +972,8 @@ namespace RebarMorphedServer
                         continue;
                     }
 
-                    IntersectionResult test1 = intersectionInfo.CurveTrf.Project(pntOnPath);
-                    if (test1 != null && DoubleUtils.AreEqual(test1.Distance, 0.0, DoubleUtils.GetDistToFaceTolerance()))
+                    IntersectionResult projection = intersectionInfo.CurveTrf.Project(pntOnPath);
+                    if (projection != null && DoubleUtils.AreEqual(projection.Distance, 0.0, DoubleUtils.GetDistToFaceTolerance()))
                     {
                         mainIndex = i;
                         return allIntersections[i];
@@ -1121,10 +1113,10 @@ namespace RebarMorphedServer
                     return null;
                 }
                 double partialLenght = IntersectionInfoUtils.GetTotalLenght(distribCurveLoop);
-                XYZ end = distribCurveLoop[0].CurveTrf.GetEndPoint(0);
-                XYZ origin = distribCurveLoop[distribCurveLoop.Count - 1].CurveTrf.GetEndPoint(1);
+                XYZ start = distribCurveLoop[0].CurveTrf.GetEndPoint(0);
+                XYZ end = distribCurveLoop[distribCurveLoop.Count - 1].CurveTrf.GetEndPoint(1);
 
-                XYZ point = (GeomUtils.isSmallerThen(end, origin)) ? end : origin;
+                XYZ point = (GeomUtils.isSmallerThen(start, end)) ? start : end;
 
                 if (minDistance > partialLenght)
                 {
@@ -1197,9 +1189,7 @@ namespace RebarMorphedServer
                 bbox.AddPoint(curve.Evaluate(0.5, true));
                 bbox.AddPoint(curve.Evaluate(1.0, true));
             }
-            XYZ pos = bbox.Min + (bbox.Max - bbox.Min) / 2.0;
-
-            return pos;
+            return bbox.Min + (bbox.Max - bbox.Min) / 2.0;
         }
 
         public XYZ GetHookNormal(IList<IntersectionInfo> orderedSegments, XYZ planeNormal)
@@ -1470,8 +1460,7 @@ namespace RebarMorphedServer
                     newLoop.Add(ol[i]);
                 }
 
-                CurveLoop officialLoop = CurveLoop.Create(newLoop);
-                return officialLoop;
+                return CurveLoop.Create(newLoop);
             }
             catch
             {
@@ -1492,17 +1481,17 @@ namespace RebarMorphedServer
                 Plane pl = Plane.CreateByNormalAndOrigin(planeNormal, distribPath[distribPath.Count - 1].GetEndPoint(1));
                 UV uv;
                 double dist;
-                XYZ end = distribPath[0].GetEndPoint(0);
-                pl.Project(end, out uv, out dist);
-                XYZ start = (pl.XVec * uv.U) + (pl.YVec * uv.V) + pl.Origin;
+                XYZ start = distribPath[0].GetEndPoint(0);
+                pl.Project(start, out uv, out dist);
+                XYZ end = (pl.XVec * uv.U) + (pl.YVec * uv.V) + pl.Origin;
 
-                if (!CheckPathLength(end.DistanceTo(start)))
+                if (!CheckPathLength(start.DistanceTo(end)))
                 {
                     errMessage = Properties.Resources.string_bar_planes_too_close;
                     return false;
                 }
 
-                curve = Line.CreateBound(end, start);
+                curve = Line.CreateBound(start, end);
                 if (curve == null)
                 {
                     return false;
