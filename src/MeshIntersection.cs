@@ -49,8 +49,7 @@ namespace RebarMorphedServer
       // ConnectCurves.
       List<DalbezaCurve> edges = GetCurves(octree);
 
-      List<Curve> result = CurveCalculations.ConnectCurves(edges);
-      return result;
+      return CurveCalculations.ConnectCurves(edges);
     }
 
     /// <summary>
@@ -336,8 +335,7 @@ namespace RebarMorphedServer
 
           if (result3d == IntersectionResult3D.Intersect)
           {
-            DalbezaCurve smallIntersection = null;
-            smallIntersection = IntersectLineWithTriangles(triangle1,
+            DalbezaCurve smallIntersection = IntersectLineWithTriangles(triangle1,
                 triangle2,
                 intersectionLineOfTwoPlanes);
 

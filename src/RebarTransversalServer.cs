@@ -306,24 +306,24 @@ namespace RebarMorphedServer
                 XYZ pos = getMiddleOfBoundingBox(data.GetBarGeometry(idx));
                 data.SetPosition((int)barHandleTransversal.HostSurface, pos);
 
-                IList<Curve> distribPath1 = data.GetDistributionPath();
+                IList<Curve> distribPath = data.GetDistributionPath();
                 // With no distribution path, only the host handle is placed, and the call still
                 // reports success.
-                if (distribPath1 == null)
+                if (distribPath == null)
                 {
                     return true;
                 }
 
                 // The two path handles sit just either side of the middle, at 0.45 and 0.55, so
                 // they do not overlap the orientation handle at 0.5.
-                XYZ distrib1 = DalbezaCurveUtils.Evaluate(distribPath1, 0.45);
-                XYZ distrib2 = DalbezaCurveUtils.Evaluate(distribPath1, 0.55);
-                XYZ distrib3 = DalbezaCurveUtils.Evaluate(distribPath1, 0.5);
-                XYZ distribStart = DalbezaCurveUtils.Evaluate(distribPath1, 0.0);
-                XYZ distribEnd = DalbezaCurveUtils.Evaluate(distribPath1, 1.0);
+                XYZ distrib1 = DalbezaCurveUtils.Evaluate(distribPath, 0.45);
+                XYZ distrib2 = DalbezaCurveUtils.Evaluate(distribPath, 0.55);
+                XYZ distribMiddle = DalbezaCurveUtils.Evaluate(distribPath, 0.5);
+                XYZ distribStart = DalbezaCurveUtils.Evaluate(distribPath, 0.0);
+                XYZ distribEnd = DalbezaCurveUtils.Evaluate(distribPath, 1.0);
                 data.SetPosition((int)barHandleTransversal.DistributionPath1, distrib1);
                 data.SetPosition((int)barHandleTransversal.DistributionPath2, distrib2);
-                data.SetPosition((int)barHandleTransversal.SetOrientation, distrib3);
+                data.SetPosition((int)barHandleTransversal.SetOrientation, distribMiddle);
                 data.SetPosition((int)barHandleTransversal.StartDistribPath, distribStart);
                 data.SetPosition((int)barHandleTransversal.EndDistribPath, distribEnd);
 
