@@ -256,20 +256,20 @@ namespace RebarMorphedServer
             {
                 return this.ProcessSingleRebar(data, HostFace, StartFace);
             }
-            List<IntersectionInfo> source = ConstraintsUtils.GetOffsettedIntersectionBetweenFaces(data, HostFace, StartFace);
-            if ((source == null) || (source.Count == 0))
+            List<IntersectionInfo> startCurves = ConstraintsUtils.GetOffsettedIntersectionBetweenFaces(data, HostFace, StartFace);
+            if ((startCurves == null) || (startCurves.Count == 0))
             {
                 return false;
             }
             // Stores the current first bar in OldBar so later trims can keep its direction when
             // the bar is mirrored.
             BarGeomUtil.KeepDirectionForFirstBar(data, ref this.OldBar);
-            List<IntersectionInfo> sI2 = ConstraintsUtils.GetOffsettedIntersectionBetweenFaces(data, HostFace, EndFace);
-            if ((sI2 == null) || (sI2.Count == 0))
+            List<IntersectionInfo> endCurves = ConstraintsUtils.GetOffsettedIntersectionBetweenFaces(data, HostFace, EndFace);
+            if ((endCurves == null) || (endCurves.Count == 0))
             {
                 return false;
             }
-            RebarSetsUtils utils = new RebarSetsUtils(barsNumber, data, source, sI2, layoutRule, HostFace.Faces, HostFace.Offset);
+            RebarSetsUtils utils = new RebarSetsUtils(barsNumber, data, startCurves, endCurves, layoutRule, HostFace.Faces, HostFace.Offset);
             utils.AllignStartEndRebars();
             // Two bars are just the start and end bars, so no interpolating isolines are needed
             // between them.
