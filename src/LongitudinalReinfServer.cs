@@ -81,19 +81,17 @@ namespace RebarMorphedServer
 
         public bool GetCustomHandleName(RebarHandleNameData handleNameData)
         {
-            // These tags must match BarHandle: 0 is the host, 1 is the start surface, and 2 is the
-            // end surface.
             switch (handleNameData.GetCustomHandleTag())
             {
-                case 0:
+                case (int)BarHandle.ReinforcedHandle:
                     handleNameData.SetCustomHandleName(Resources.string_host_surface);
                     break;
 
-                case 1:
+                case (int)BarHandle.AlignedHandleStart:
                     handleNameData.SetCustomHandleName(Resources.string_start_surface);
                     break;
 
-                case 2:
+                case (int)BarHandle.AlignedHandleEnd:
                     handleNameData.SetCustomHandleName(Resources.string_end_surface);
                     break;
 
@@ -105,13 +103,13 @@ namespace RebarMorphedServer
 
         public bool GetCustomHandles(RebarHandlesData data)
         {
-            data.AddCustomHandle(0);
-            data.AddCustomHandle(1);
-            data.AddCustomHandle(2);
-            // Tags 3 and 4 are the start and end handles. Their positions are set in
-            // GetHandlesPosition along with the three custom handles.
-            data.SetStartHandle(3);
-            data.SetEndHandle(4);
+            data.AddCustomHandle((int)BarHandle.ReinforcedHandle);
+            data.AddCustomHandle((int)BarHandle.AlignedHandleStart);
+            data.AddCustomHandle((int)BarHandle.AlignedHandleEnd);
+            // The positions of the start and end handles are set in GetHandlesPosition along with
+            // the three custom handles.
+            data.SetStartHandle((int)BarHandle.StartHandle);
+            data.SetEndHandle((int)BarHandle.EndHandle);
             return true;
         }
 
@@ -130,11 +128,11 @@ namespace RebarMorphedServer
                 {
                     positioner.AddRebar(data.GetBarGeometry(i));
                 }
-                data.SetPosition(0, positioner.ReinforcedHandle);
-                data.SetPosition(1, positioner.AlignedHandleStart);
-                data.SetPosition(2, positioner.AlignedHandleEnd);
-                data.SetPosition(3, positioner.StartHandle);
-                data.SetPosition(4, positioner.EndHandle);
+                data.SetPosition((int)BarHandle.ReinforcedHandle, positioner.ReinforcedHandle);
+                data.SetPosition((int)BarHandle.AlignedHandleStart, positioner.AlignedHandleStart);
+                data.SetPosition((int)BarHandle.AlignedHandleEnd, positioner.AlignedHandleEnd);
+                data.SetPosition((int)BarHandle.StartHandle, positioner.StartHandle);
+                data.SetPosition((int)BarHandle.EndHandle, positioner.EndHandle);
             }
             catch
             {
